@@ -1,0 +1,11 @@
+using Xamarin.Forms;
+
+namespace BriteDex.Controls
+{
+    /// <summary>
+    /// A Button whose Android renderer sets the text size in sp.
+    /// </summary>
+    public class CustomButtonFontSize : Button
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace BriteDex.Models
+{
+    public class CheckTicket
+    {
+        public long Ticket { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace BriteDex.Models
+{
+    public class EquipementList
+    {
+        public List<Equipement> equipement { get; set; }
+    }
+}

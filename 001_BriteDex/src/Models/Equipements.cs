@@ -1,0 +1,7 @@
+namespace BriteDex.Models
+{
+    public class Equipements
+    {
+        public EquipementList equipements { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace BriteDex.Models
+{
+    public class EvenementList
+    {
+        public List<Evenement> evenement { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace BriteDex.Models
+{
+    public class EvenementTrafic
+    {
+        public EvenementList evenementTrafic { get; set; }
+    }
+}

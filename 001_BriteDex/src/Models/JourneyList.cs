@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace BriteDex.Models
+{
+    public class JourneyList
+    {
+        public List<Journey> journeys { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace BriteDex.Models
+{
+    public class Ligne
+    {
+        public string ligneString { get; set; }
+    }
+}

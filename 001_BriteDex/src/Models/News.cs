@@ -1,0 +1,15 @@
+using System.Collections.Generic;
+
+namespace BriteDex.Models
+{
+    public class News
+    {
+        public int id { get; set; }
+        public string image { get; set; }
+        public string slug { get; set; }
+        public string title { get; set; }
+        public string date { get; set; }
+        public int categoryId { get; set; }
+        public List<Block> blocks { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace BriteDex.Models
+{
+    public class VehicleType
+    {
+        public int id { get; set; }
+        public string title { get; set; }
+    }
+}
