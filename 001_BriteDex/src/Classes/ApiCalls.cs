@@ -16,7 +16,9 @@ namespace BriteDex.Classes
 {
     public class ApiCalls
     {
-       public static string urldomain = "https://www.transit-portal.example";
+       public static string urldomain = Environment.GetEnvironmentVariable("BRITEDEX_URLDOMAIN") ?? "https://www.transit-portal.example";
+       private static string weatherDomain = Environment.GetEnvironmentVariable("BRITEDEX_WEATHER_URL") ?? "https://api.openweathermap.org";
+       private static string graphDomain = Environment.GetEnvironmentVariable("BRITEDEX_GRAPH_URL") ?? "https://graph.facebook.com";
 
        private static string urlapi = "/app/api/v1";
        private static string settingsUrl = urldomain + urlapi + "/settings";
@@ -1666,7 +1668,7 @@ namespace BriteDex.Classes
                 {
 
                     // CHIAMATA API
-                    using (HttpResponseMessage r = await client.GetAsync(new Uri("https://api.openweathermap.org/data/2.5/weather?lat="+lat.ToString()+"&lon="+lon.ToString()+"&units=metric&appid=YOUR_OPENWEATHERMAP_APP_ID")))
+                    using (HttpResponseMessage r = await client.GetAsync(new Uri(weatherDomain + "/data/2.5/weather?lat="+lat.ToString(System.Globalization.CultureInfo.InvariantCulture)+"&lon="+lon.ToString(System.Globalization.CultureInfo.InvariantCulture)+"&units=metric&appid=YOUR_OPENWEATHERMAP_APP_ID")))
                     {
                         try
                         {
@@ -1989,7 +1991,7 @@ namespace BriteDex.Classes
         public static async Task<JsonValue> GetFacebookProfileAsync(string accessToken)
         {
             var requestUrl =
-                "https://graph.facebook.com/v4.0/me?fields=email,first_name,last_name&access_token="
+                graphDomain + "/v4.0/me?fields=email,first_name,last_name&access_token="
                + accessToken;
             var httpClient = new System.Net.Http.HttpClient();
             var userJson = await httpClient.GetStringAsync(requestUrl);
