@@ -50,7 +50,7 @@ namespace BriteDex.Views
                                 VerticalOptions = LayoutOptions.Start
                             };
                             testo.TextColor = Color.White;
-                            testo.FontFamily = Application.Current.Resources["HKRegular"].ToString();
+                            testo.FontFamily = (OnPlatform<string>)Application.Current.Resources["HKRegular"];
                             testo.FontSize = 12;
                             testo.Text = block.text;
                             ContentContainer.Children.Add(testo, 0, i);

@@ -85,7 +85,7 @@ namespace BriteDex.Views
 					// Each category takes a star column for its button plus a 1-unit absolute
 					// column for a divider, so n categories add 2n columns before trimming.
 					GridButtonContainer.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
-					var b = new CustomButton
+					var b = new NewsCustomButton
 					{
 						ContentLayout = new Button.ButtonContentLayout(Button.ButtonContentLayout.ImagePosition.Top, 10),
 						HorizontalOptions = LayoutOptions.FillAndExpand,
@@ -94,7 +94,7 @@ namespace BriteDex.Views
 						FontSize = 12,
 						ImageSource = Utils.CacheImage(cat.icon),
 
-						FontFamily = Application.Current.Resources["HKRegular"].ToString(),
+						FontFamily = (OnPlatform<string>)Application.Current.Resources["HKRegular"],
 						Text = cat.title,
 						Id = cat.id,
 						BackgroundColor = Color.Transparent
@@ -153,7 +153,7 @@ namespace BriteDex.Views
 
 		async void Category_Clicked(object sender, EventArgs e)
 		{
-			var b = sender as CustomButton;
+			var b = sender as NewsCustomButton;
 			// Buttons carry only the category id; the category is looked up again on click, and a
 			// missing id does nothing.
 			var category = Globals.News.categories.Find(delegate (BriteDex.Models.Category n) { return n.id == b.Id; });
@@ -210,5 +210,17 @@ namespace BriteDex.Views
 			}
 		}
 
+	}
+
+	/// <summary>
+	/// One featured news item in the carousel.
+	/// </summary>
+	public class Events
+	{
+		public int Id { get; set; }
+		public string Title { get; set; }
+		public string Image { get; set; }
+		public string Date { get; set; }
+		public string Slug { get; set; }
 	}
 }

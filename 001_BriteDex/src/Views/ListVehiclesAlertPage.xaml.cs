@@ -1,5 +1,4 @@
 using BriteDex.Models;
-using BriteDex.Models.Responses;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,12 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using BriteDex.Services.data;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using BriteDex.Models;
-using BriteDex.Views.Reservation;
 
 
 namespace BriteDex.Views
@@ -44,7 +42,7 @@ namespace BriteDex.Views
                 {
                     CustomButton url = new CustomButton { FontSize = 18,
                         BackgroundColor = Color.Transparent,
-                        FontFamily = Application.Current.Resources["HKBold"].ToString(),
+                        FontFamily = (OnPlatform<string>)Application.Current.Resources["HKBold"],
                         TextColor = Color.White,
                         Text = item.title,
                         id = item.id,
