@@ -1,0 +1,167 @@
+// Stand-in for Xamarin.Forms.Platform.Android's Forms.Init: the platform services Forms needs, on the phone's UI thread.
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Net.Http;
+using System.Reflection;
+using System.Runtime.Serialization;
+using System.Security.Cryptography;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using Android.Content;
+using Android.OS;
+using Xamarin.Forms.Internals;
+using Xamarin.Forms.Platform.Android;
+
+namespace Xamarin.Forms
+{
+    public static class Forms
+    {
+        internal static SynchronizationContext UiContext;
+        internal static Thread UiThread;
+
+        public static bool IsInitialized { get; private set; }
+
+        // The device's data folder, where Application.Properties are kept.
+        public static string DataFolder => System.Environment.GetEnvironmentVariable("BRITEDEX_DATA") ?? "data";
+
+        // Called on the UI thread, whose SynchronizationContext receives every post and timer.
+        public static void Init(Context activity, Bundle bundle)
+        {
+            UiContext = SynchronizationContext.Current;
+            UiThread = Thread.CurrentThread;
+            Device.PlatformServices = new AndroidPlatformServices();
+            Device.Info = new AndroidDeviceInfo();
+            Device.SetIdiom(TargetIdiom.Phone);
+            DependencyService.Register<ISystemResourcesProvider, SystemResourcesProvider>();
+            DependencyService.Register<IDeserializer, Deserializer>();
+            Registrar.RegisterAll(new[] { typeof(ExportRendererAttribute) });
+            IsInitialized = true;
+        }
+
+        class AndroidDeviceInfo : DeviceInfo
+        {
+            public override Size PixelScreenSize => new Size(1080, 1920);
+            public override Size ScaledScreenSize => new Size(360, 640);
+            public override double ScalingFactor => 3;
+        }
+
+        class AndroidPlatformServices : IPlatformServices
+        {
+            static readonly HttpClient http = new HttpClient();
+
+            public bool IsInvokeRequired => Thread.CurrentThread != UiThread;
+            public string RuntimePlatform => Device.Android;
+            public OSAppTheme RequestedTheme => OSAppTheme.Light;
+
+            public void BeginInvokeOnMainThread(Action action) => UiContext.Post(_ => action(), null);
+
+            public void StartTimer(TimeSpan interval, Func<bool> callback)
+            {
+                Timer timer = null;
+                timer = new Timer(_ => UiContext.Post(__ =>
+                {
+                    if (callback())
+                        timer.Change(interval, Timeout.InfiniteTimeSpan);
+                    else
+                        timer.Dispose();
+                }, null), null, interval, Timeout.InfiniteTimeSpan);
+            }
+
+            public Ticker CreateTicker() => new UiTicker();
+            public Assembly[] GetAssemblies() => AppDomain.CurrentDomain.GetAssemblies();
+            public string GetHash(string input) => GetMD5Hash(input);
+
+            public string GetMD5Hash(string input)
+            {
+                var sb = new StringBuilder();
+                foreach (var b in MD5.Create().ComputeHash(Encoding.UTF8.GetBytes(input)))
+                    sb.Append(b.ToString("x2"));
+                return sb.ToString();
+            }
+
+            // Android's named text sizes, in sp.
+            public double GetNamedSize(NamedSize size, Type targetElementType, bool useOldSizes)
+            {
+                switch (size)
+                {
+                    case NamedSize.Micro: return 10;
+                    case NamedSize.Small: case NamedSize.Caption: return 12;
+                    case NamedSize.Large: return 18;
+                    case NamedSize.Body: case NamedSize.Subtitle: return 16;
+                    case NamedSize.Title: return 24;
+                    default: return 14;
+                }
+            }
+
+            public Color GetNamedColor(string name) => Color.Default;
+            public Task<Stream> GetStreamAsync(Uri uri, CancellationToken cancellationToken) => http.GetStreamAsync(uri);
+            public IIsolatedStorageFile GetUserStoreForApplication() => throw new NotSupportedException();
+            public void OpenUriAction(Uri uri) => Console.WriteLine("opens " + uri);
+            public void QuitApplication() => Console.WriteLine("the app quits");
+            public SizeRequest GetNativeSize(VisualElement view, double widthConstraint, double heightConstraint) => new SizeRequest(new Size(0, 0));
+        }
+
+        // Animations step every 16 ms on the UI thread.
+        class UiTicker : Ticker
+        {
+            bool enabled;
+
+            protected override void EnableTimer()
+            {
+                enabled = true;
+                Device.StartTimer(TimeSpan.FromMilliseconds(16), () =>
+                {
+                    if (enabled)
+                        SendSignals(-1);
+                    return enabled;
+                });
+            }
+
+            protected override void DisableTimer() => enabled = false;
+        }
+
+        class SystemResourcesProvider : ISystemResourcesProvider
+        {
+            public IResourceDictionary GetSystemResources()
+            {
+                var resources = new ResourceDictionary();
+                resources[Device.Styles.TitleStyleKey] = Style(24);
+                resources[Device.Styles.SubtitleStyleKey] = Style(16);
+                resources[Device.Styles.BodyStyleKey] = Style(14);
+                resources[Device.Styles.CaptionStyleKey] = Style(12);
+                resources[Device.Styles.ListItemTextStyleKey] = Style(16);
+                resources[Device.Styles.ListItemDetailTextStyleKey] = Style(14);
+                return resources;
+            }
+
+            static Style Style(double size) => new Style(typeof(Label)) { Setters = { new Setter { Property = Label.FontSizeProperty, Value = size } } };
+        }
+
+        // Application.Properties in a file of the data folder, as Forms keeps them in the app's storage.
+        class Deserializer : IDeserializer
+        {
+            static string FilePath => Path.Combine(DataFolder, "PropertyStore.forms");
+            static readonly DataContractSerializer serializer = new DataContractSerializer(typeof(Dictionary<string, object>));
+
+            public Task<IDictionary<string, object>> DeserializePropertiesAsync()
+            {
+                if (!File.Exists(FilePath))
+                    return Task.FromResult<IDictionary<string, object>>(null);
+                using (var stream = File.OpenRead(FilePath))
+                    return Task.FromResult((IDictionary<string, object>)serializer.ReadObject(stream));
+            }
+
+            public Task SerializePropertiesAsync(IDictionary<string, object> properties)
+            {
+                Directory.CreateDirectory(DataFolder);
+                lock (serializer)
+                    using (var stream = File.Create(FilePath))
+                        serializer.WriteObject(stream, new Dictionary<string, object>(properties));
+                return Task.CompletedTask;
+            }
+        }
+    }
+}
