@@ -54,7 +54,14 @@ namespace BriteDex.Views
         {
             // "ReloadViews" is sent on every close, even when _SendEvents is false.
             MessagingCenter.Send<App, string>(Xamarin.Forms.Application.Current as App, "ReloadViews", "");
+        }
 
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+
+            // The close is told however the page is left (logo, back key), so the map's info pin
+            // opens it again.
             if (_SendEvents == true)
             {
                 MessagingCenter.Send<App, string>(Xamarin.Forms.Application.Current as App, "CloseGenericAlertDetailPage", "");

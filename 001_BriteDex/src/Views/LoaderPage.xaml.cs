@@ -198,10 +198,8 @@ namespace BriteDex.Views
 
             if (Utils.AppIsOnline())
             {
-                // Weather is refreshed only when all four weather keys already exist.
-                if (Application.Current.Properties.ContainsKey("WeatherItaTunnel") && 
-                   Application.Current.Properties.ContainsKey("WeatherItaArea") && 
-                   Application.Current.Properties.ContainsKey("WeatherFraTunnel") && 
+                // Weather is refreshed only when both weather keys already exist.
+                if (Application.Current.Properties.ContainsKey("WeatherItaArea") && 
                    Application.Current.Properties.ContainsKey("WeatherFraArea"))
                 {
                     var okWeather = false;
@@ -211,12 +209,10 @@ namespace BriteDex.Views
                     }
                     catch {}
 
-                    // A failed refresh blanks all four entries instead of keeping stale values, so
+                    // A failed refresh blanks both entries instead of keeping stale values, so
                     // the keys stay present and the next start tries again.
                     if (!okWeather) {
-                        Application.Current.Properties["WeatherItaTunnel"] = "";
                         Application.Current.Properties["WeatherItaArea"] = "";
-                        Application.Current.Properties["WeatherFraTunnel"] = "";
                         Application.Current.Properties["WeatherFraArea"] = "";
                         await Application.Current.SavePropertiesAsync();
                     }

@@ -792,6 +792,8 @@ namespace BriteDex.Views
         /// </summary>
         private void checkUser()
         {
+            // A user who logged out, or has no commercial profile, sees the map as a private one.
+            isCommerciale = false;
             if (Application.Current.Properties.ContainsKey("IsLoggedIn") && (bool)Application.Current.Properties["IsLoggedIn"])
             {
                 if (Application.Current.Properties.ContainsKey("User"))
