@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using BriteDex.Classes;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using System.Net.Http;
@@ -225,122 +226,109 @@ namespace BriteDex.Views
             }
         }
 
-        async void SendClicked(object sender, EventArgs e)
+        /// <summary>
+        /// Handles the send tap by checking required fields, then privacy consent, then e-mail
+        /// format, then connectivity, in that order. Each failing branch re-enables the button and
+        /// hides the loader, so the form can be submitted again.
+        /// </summary>
+        async void Invia_Clicked(System.Object sender, System.EventArgs e)
         {
-            // Checks run in a fixed order: required fields, then e-mail format, then privacy
-            // consent. Only the first failure is shown. Organization is optional and is not
-            // checked here. The subject is checked through oggettoText, which stays empty while
-            // the placeholder is selected.
-            if (string.IsNullOrWhiteSpace(entryName.Text) ||
-                string.IsNullOrWhiteSpace(entrySurname.Text) ||
-                string.IsNullOrWhiteSpace(entryEmail.Text) ||
-                string.IsNullOrWhiteSpace(entryTelephone.Text) ||
-                string.IsNullOrWhiteSpace(oggettoText) ||
-                string.IsNullOrWhiteSpace(editorMessaggio.Text))
+            // The button is disabled before the await so a second tap can't send a duplicate
+            // request while one is in flight.
+            btnInvia.IsEnabled = false;
+            activityLoader.IsVisible = true;
+            lblMessage.IsVisible = false;
+
+            // The organisation field isn't checked, so it's optional and may be sent as null. The
+            // subject counts as chosen only when oggettoValue is non-empty.
+            if (!string.IsNullOrEmpty(entryName.Text) && !string.IsNullOrEmpty(entrySurname.Text) && !string.IsNullOrEmpty(entryEmail.Text)
+                && !string.IsNullOrEmpty(entryTelephone.Text) && !string.IsNullOrEmpty(oggettoValue) && !string.IsNullOrEmpty(editorMessaggio.Text))
             {
-                lblMessage.IsVisible = true;
-                lblMessage.TextColor = Color.Red;
-                lblMessage.Text = ContattiCompilareCampiLabel != null ? ContattiCompilareCampiLabel.Value : "Compila tutti i campi obbligatori (*).";
-            }
-            else if (!IsValidEmail(entryEmail.Text))
-            {
-                lblMessage.IsVisible = true;
-                lblMessage.TextColor = Color.Red;
-                lblMessage.Text = ContattiEmailNoCorrettaLabel != null ? ContattiEmailNoCorrettaLabel.Value : "Email non corretta.";
-            }
-            else if (swPrivacy.IsToggled == false)
-            {
-                lblMessage.IsVisible = true;
-                lblMessage.TextColor = Color.Red;
-                lblMessage.Text = ContattiCheckPrivacyLabel != null ? ContattiCheckPrivacyLabel.Value : "Check privacy obbligatorio.";
-            }
-            else
-            {
-                lblMessage.IsVisible = false;
-                lblMessage.Text = "";
-                // The send button stays hidden while the request runs, so the form cannot be
-                // submitted twice. Every path below shows it again.
-                btnInvia.IsVisible = false;
-                if (Globals.IsConnected)
+                if (swPrivacy.IsToggled)
                 {
-                    // The loader is scaled in over 500 ms before it starts spinning. On completion
-                    // it is scaled out the same way.
-                    await activityLoader.ScaleTo(1, 500, Easing.SinOut);
-                    activityLoader.IsRunning = true;
-                    activityLoader.IsVisible = true;
-                    string lang = Globals.Settings.appLanguage;
-                    Api instance = Api.Instance;
-                    // Fields are trimmed before sending. Nulls cannot reach this point because the
-                    // blank check above already stopped them.
-                    var values2 = new List<KeyValuePair<string, string>>()
+                    if (IsValidEmail(entryEmail.Text))
+                    {
+                        //Composizione oggetto mail
+                        string _mailObject = $"Richiesta contatti APP";
+                        // The selected subject's text is appended to the fixed prefix, for example
+                        // "Richiesta contatti APP - Preventivo". Without one, only the prefix is
+                        // sent.
+                        if (!string.IsNullOrEmpty(oggettoText))
+                            _mailObject = $"Richiesta contatti APP - {oggettoText}";
+
+                        if (Utils.AppIsOnline())
                         {
-                            new KeyValuePair<string, string>("name", (entryName.Text == null ? entryName.Text : entryName.Text.Trim())),
-                            new KeyValuePair<string, string>("surname", (entrySurname.Text == null ? entrySurname.Text : entrySurname.Text.Trim())),
-                            new KeyValuePair<string, string>("email",  (entryEmail.Text == null ? entryEmail.Text : entryEmail.Text.Trim())),
-                            new KeyValuePair<string, string>("tel",  (entryTelephone.Text == null ? entryTelephone.Text : entryTelephone.Text.Trim()))
-                        };
-                    // The organization key is added only when the user typed something, so an
-                    // empty value is never posted.
-                    if (!string.IsNullOrWhiteSpace(entryOrganizzazione.Text))
-                    {
-                        values2.Add(new KeyValuePair<string, string>("organization", (entryOrganizzazione.Text == null ? entryOrganizzazione.Text : entryOrganizzazione.Text.Trim())));
-                    }
-                    values2.Add(new KeyValuePair<string, string>("subject", oggettoValue));
-                    values2.Add(new KeyValuePair<string, string>("message", (editorMessaggio.Text == null ? editorMessaggio.Text : editorMessaggio.Text.Trim())));
-                    // bool.ToString yields "True" here, since this branch runs only when the
-                    // switch is on.
-                    values2.Add(new KeyValuePair<string, string>("privacy", swPrivacy.IsToggled.ToString()));
-                    // Builds a relative path such as
-                    // "contacts?lang=it&cat=<channel>&key=<apiKey>". The body is form-url-encoded,
-                    // not JSON.
-                    var retVal = await instance.POSTJsonObject(string.Concat(new string[]
-                    {
-                            "contacts?lang=",
-                            lang,
-                            "&cat=",
-                            Globals.Settings.channelId,
-                            "&key=",
-                            Globals.Settings.apiKey
-                    }), new FormUrlEncodedContent(values2));
-                    await activityLoader.ScaleTo(0, 500, Easing.SinOut);
-                    activityLoader.IsRunning = false;
-                    activityLoader.IsVisible = false;
-                    btnInvia.IsVisible = true;
-                    lblMessage.IsVisible = true;
-                    lblMessage.TextColor = Color.Black;
-                    // A reply whose status is anything other than "KO" counts as success, and the
-                    // server's own message is shown. Result text uses black; validation errors use
-                    // red.
-                    if (retVal != null && retVal["status"].ToString() != "KO")
-                    {
-                        lblMessage.Text = retVal["message"].ToString();
-                    }
-                    else if (retVal == null)
-                    {
-                        lblMessage.Text = ContattiCompilareCampiLabel != null ? ContattiCompilareCampiLabel.Value : "Compila tutti i campi obbligatori (*).";
-                    }
-                    else if (retVal["message"] != null)
-                    {
-                        lblMessage.Text = retVal["message"].ToString();
+                            // The current culture name, such as "it-IT", is passed along with the
+                            // request.
+                            Message message = await ApiCalls.ContactAsync(new Contact
+                            {
+                                Company = entryOrganizzazione.Text,
+                                Email = entryEmail.Text,
+                                Firstname = entryName.Text,
+                                Lastname = entrySurname.Text,
+                                Message = editorMessaggio.Text,
+                                Phone = entryTelephone.Text,
+                                Privacy = swPrivacy.IsToggled,
+                                Subject = _mailObject,
+                                SubjectId = oggettoValue
+                            }, System.Globalization.CultureInfo.CurrentCulture.Name);
+
+                            // On success the button stays hidden, so the same form can't be sent
+                            // twice. On failure it's re-enabled for a retry.
+                            if (message.status == true)
+                            {
+                                lblMessage.TextColor = Color.Green;
+                                btnInvia.IsVisible = false;
+                                activityLoader.IsVisible = false;
+                            }
+                            else
+                            {
+                                btnInvia.IsEnabled = true;
+                                activityLoader.IsVisible = false;
+                            }
+                            lblMessage.IsVisible = true;
+                            // The text shown in both cases comes from the server's response
+                            // description.
+                            lblMessage.Text = message.description;
+
+                        } 
+                        else 
+                        {
+                            btnInvia.IsEnabled = true;
+                            activityLoader.IsVisible = false;
+                            // Each label falls back to Italian text when its localized value is
+                            // missing.
+                            await DisplayAlert(AttenzioneLabel?.Value ?? "Attenzione", NoConnessioneLabel?.Value ?? "Il dispositivo non è connesso ad internet. La richiesta non può essere inoltrata.", "Ok");
+                        }
                     }
                     else
                     {
-                        lblMessage.Text = ContattiCompilareCampiLabel != null ? ContattiCompilareCampiLabel.Value : "Compila tutti i campi obbligatori (*).";
+                        btnInvia.IsEnabled = true;
+                        activityLoader.IsVisible = false;
+                        lblMessage.Text = ContattiEmailNoCorrettaLabel?.Value ?? "L'email non è corretta.";
+                        lblMessage.IsVisible = true;
                     }
                 }
                 else
                 {
+                    btnInvia.IsEnabled = true;
+                    activityLoader.IsVisible = false;
+                    lblMessage.Text = ContattiCheckPrivacyLabel?.Value ?? "Accettare la privacy.";
                     lblMessage.IsVisible = true;
-                    lblMessage.TextColor = Color.Red;
-                    lblMessage.Text = NoConnessioneLabel != null ? NoConnessioneLabel.Value : "Nessuna connessione a Internet rilevata";
-                    btnInvia.IsVisible = true;
                 }
+            }
+            else
+            {
+                btnInvia.IsEnabled = true;
+                activityLoader.IsVisible = false;
+                lblMessage.Text = ContattiCompilareCampiLabel?.Value ?? "Compilare tutti i campi.";
+                lblMessage.IsVisible = true;
             }
         }
 
         /// <summary>
         /// Index 0 is the placeholder entry. It clears both subject fields, so the required-field
-        /// check in SendClicked treats "no subject" as missing.
+        /// check in Invia_Clicked treats "no subject" as missing.
         /// </summary>
         void OggettoPicker_SelectedIndexChanged(object sender, EventArgs e)
         {

@@ -131,4 +131,15 @@ namespace BriteDex.Views
             Xamarin.Forms.MessagingCenter.Send<App, string>(Application.Current as App, "GoToMainPage", "");
         }
     }
+
+    /// <summary>
+    /// One news item in a category's list.
+    /// </summary>
+    public class CategoryEvents
+    {
+        public int Id { get; set; }
+        public string Title { get; set; }
+        public string Slug { get; set; }
+        public string Date { get; set; }
+    }
 }

@@ -189,4 +189,20 @@ namespace BriteDex.Views
 			MessagingCenter.Send((App)Application.Current, "ReloadViews", "");
 		}
 	}
+
+	/// <summary>
+	/// One saved trip row: places, direction glyph, dates and vehicle.
+	/// </summary>
+	public class Trip
+	{
+		public int Id { get; set; }
+		public string From { get; set; }
+		public string To { get; set; }
+		public string Direction { get; set; }
+		public double Rotation { get; set; }
+		public double Size { get; set; }
+		public string Date { get; set; }
+		public ImageSource Transport { get; set; }
+		public string TransportLabel { get; set; }
+	}
 }

@@ -1,4 +1,5 @@
 using BriteDex.Classes;
+using BriteDex.Controls;
 using BriteDex.Models;
 using Nancy.Json;
 using System;
@@ -30,6 +31,14 @@ namespace BriteDex.Views
 
         List<TicketCell> ticketCellList = new List<TicketCell>();
         JavaScriptSerializer js = new JavaScriptSerializer();
+
+        new CustomLabelFontSize Title;
+        Entry entryTicket;
+        CustomButtonFontSize btnSearch;
+        CustomLabelFontSize Subtitle;
+        ListView TicketsList;
+        ActivityIndicator aiLoader;
+        CustomLabelFontSize NoRecords;
 
         public UserTicketListPage()
         {
@@ -324,5 +333,303 @@ namespace BriteDex.Views
             };
         }
 
+        /// <summary>
+        /// One row of the pass list; each field comes as a pair, a value and a matching ...String
+        /// text, so the page can show label and value side by side.
+        /// </summary>
+        public class TicketCell
+        {
+            public string Abbonamento { get; set; }
+            public string AbbonamentoString { get; set; }
+
+            public string Status { get; set; }
+            public string StatusString { get; set; }
+
+            public string TransitiDisponibili { get; set; }
+            public string TransitiDisponibiliString { get; set; }
+
+            public string Tipo { get; set; }
+            public string TipoString { get; set; }
+
+            public string Validita { get; set; }
+            public string ValiditaString { get; set; }
+        }
+
+        private DataTemplate CreateTicketItemTemplate()
+        {
+            // The factory runs once per realized cell, so every cell gets its own grid, labels and
+            // icon.
+            return new DataTemplate(() =>
+            {
+                var grid = new Grid
+                {
+                    ColumnSpacing = 0,
+                    RowSpacing = 0,
+                    Padding = new Thickness(0, 0, 0, 12.5)
+                };
+                // Five equal rows, one per caption/value pair added below; a sixth pair needs a
+                // sixth row here and a larger icon row span.
+                for (int row = 0; row < 5; row++)
+                    grid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Star });
+                grid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Star });
+                grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(50) });
+
+                AddTicketRow(grid, 0, "AbbonamentoString", "Abbonamento");
+                AddTicketRow(grid, 1, "StatusString", "Status");
+                AddTicketRow(grid, 2, "TransitiDisponibiliString", "TransitiDisponibili");
+                AddTicketRow(grid, 3, "TipoString", "Tipo");
+                AddTicketRow(grid, 4, "ValiditaString", "Validita");
+
+                // InputTransparent lets taps pass through the icon to the list cell instead of
+                // stopping at the button.
+                var iconButton = new CustomButtonFontSize
+                {
+                    InputTransparent = true,
+                    Text = "\uE809",
+                    FontFamily = FindResource<string>("IconFont"),
+                    FontSize = 10,
+                    WidthRequest = 44,
+                    HeightRequest = 44,
+                    VerticalOptions = LayoutOptions.Center,
+                    HorizontalOptions = LayoutOptions.Center,
+                    Margin = new Thickness(0, 0, 0, 10),
+                    CornerRadius = 22,
+                    BackgroundColor = FindResource<Color>("DarkPrimary"),
+                    TextColor = Color.White
+                };
+                // Spans all five rows of the 50-wide second column so the icon stays vertically
+                // centred beside the whole entry.
+                Grid.SetRowSpan(iconButton, 5);
+                Grid.SetColumn(iconButton, 1);
+                grid.Children.Add(iconButton);
+
+                return new ViewCell { View = grid };
+            });
+        }
+
+        /// <summary>
+        /// Bindings resolve against the cell's BindingContext, so both paths must name properties
+        /// of the list item.
+        /// </summary>
+        private void AddTicketRow(Grid grid, int row, string captionPath, string valuePath)
+        {
+            var rowLayout = new StackLayout
+            {
+                Margin = new Thickness(0, 10, 0, 0),
+                HeightRequest = 20,
+                Orientation = StackOrientation.Horizontal
+            };
+            Grid.SetRow(rowLayout, row);
+            Grid.SetColumn(rowLayout, 0);
+
+            var caption = new CustomLabelFontSize
+            {
+                FontFamily = FindResource<string>("HKBold"),
+                FontSize = 13,
+                TextColor = Color.White,
+                Opacity = 0.4,
+                VerticalTextAlignment = TextAlignment.End
+            };
+            caption.SetBinding(Label.TextProperty, captionPath);
+            rowLayout.Children.Add(caption);
+
+            var value = new CustomLabelFontSize
+            {
+                FontFamily = FindResource<string>("HKBold"),
+                FontSize = 15,
+                TextColor = Color.White
+            };
+            value.SetBinding(Label.TextProperty, valuePath);
+            rowLayout.Children.Add(value);
+
+            grid.Children.Add(rowLayout);
+        }
+
+        private T FindResource<T>(string key)
+        {
+            // Page resources win over application resources for the same key.
+            if (Resources != null && Resources.TryGetValue(key, out var resource))
+                return (T)resource;
+            // The application dictionary indexer throws for an unknown key; an OnPlatform value
+            // (the fonts) is read for this platform, and any other cast throws if it is not a T.
+            var value = Application.Current.Resources[key];
+            return value is OnPlatform<T> onPlatform ? (T)onPlatform : (T)value;
+        }
+
+        void InitializeComponent()
+        {
+            var primaryColor = (Color)Application.Current.Resources["PrimaryColor"];
+            string boldFont = (OnPlatform<string>)Application.Current.Resources["HKBold"];
+
+            var iosLogo = new Image
+            {
+                Source = "logo_topbar.png",
+                Margin = new Thickness(-48, 5, 0, 5)
+            };
+            var iosTap = new TapGestureRecognizer { NumberOfTapsRequired = 1 };
+            iosTap.Tapped += CloseView_Tapped;
+            iosLogo.GestureRecognizers.Add(iosTap);
+
+            var androidLogo = new Image
+            {
+                Source = "logo_topbar.png",
+                Margin = new Thickness(-73, 5, 0, 5)
+            };
+            var androidTap = new TapGestureRecognizer { NumberOfTapsRequired = 1 };
+            androidTap.Tapped += CloseView_Tapped;
+            androidLogo.GestureRecognizers.Add(androidTap);
+
+            var titleView = new OnPlatform<View>
+            {
+                iOS = iosLogo,
+                Android = androidLogo
+            };
+            NavigationPage.SetTitleView(this, titleView);
+
+            Title = new CustomLabelFontSize
+            {
+                TextColor = Color.White,
+                HorizontalOptions = LayoutOptions.FillAndExpand,
+                VerticalTextAlignment = TextAlignment.Start,
+                FontFamily = boldFont,
+                FontSize = 35,
+                Text = "Verifica abbonamento"
+            };
+
+            entryTicket = new Entry
+            {
+                FontFamily = boldFont,
+                HorizontalOptions = LayoutOptions.FillAndExpand,
+                TextColor = primaryColor,
+                BackgroundColor = Color.FromHex("#EEEEEE"),
+                FontSize = 23
+            };
+
+            btnSearch = new CustomButtonFontSize
+            {
+                Text = "Cerca",
+                BackgroundColor = Color.White,
+                CornerRadius = 22,
+                BorderWidth = 0,
+                BorderColor = Color.White,
+                WidthRequest = 85,
+                TextColor = primaryColor,
+                FontFamily = boldFont,
+                FontSize = 16,
+                Margin = new Thickness(10, 0, 0, 0),
+                HorizontalOptions = LayoutOptions.End
+            };
+            btnSearch.Clicked += btnSearch_Clicked;
+
+            Subtitle = new CustomLabelFontSize
+            {
+                Text = "LISTA",
+                FontFamily = boldFont,
+                Padding = new Thickness(0, 0, 0, 10),
+                FontSize = 15,
+                TextColor = Color.White,
+                Opacity = 0.4
+            };
+
+            TicketsList = new ListView
+            {
+                SeparatorColor = Color.FromHex("#E3E3E3"),
+                HasUnevenRows = true,
+                SelectionMode = ListViewSelectionMode.None,
+                BackgroundColor = primaryColor,
+                VerticalScrollBarVisibility = ScrollBarVisibility.Never
+            };
+            TicketsList.ItemTapped += TicketsList_ItemTapped;
+            TicketsList.ItemTemplate = CreateTicketItemTemplate();
+
+            aiLoader = new ActivityIndicator
+            {
+                IsRunning = true,
+                Color = Color.White,
+                TranslationX = -25,
+                TranslationY = -25,
+                IsVisible = false
+            };
+
+            NoRecords = new CustomLabelFontSize
+            {
+                TextColor = Color.White,
+                HorizontalOptions = LayoutOptions.FillAndExpand,
+                FontFamily = boldFont,
+                FontSize = 16,
+                IsVisible = false,
+                Text = "Nessun abbonamento in lista",
+                TranslationY = 10
+            };
+
+            var listLayout = new RelativeLayout();
+            listLayout.Children.Add(TicketsList,
+                widthConstraint: Constraint.RelativeToParent(parent => parent.Width),
+                heightConstraint: Constraint.RelativeToParent(parent => parent.Height));
+            listLayout.Children.Add(aiLoader,
+                Constraint.RelativeToParent(parent => parent.Width * 0.5),
+                Constraint.RelativeToParent(parent => parent.Height * 0.5));
+            listLayout.Children.Add(NoRecords,
+                Constraint.RelativeToParent(parent => 0),
+                Constraint.RelativeToParent(parent => 0));
+
+            var listContainer = new StackLayout
+            {
+                VerticalOptions = LayoutOptions.FillAndExpand,
+                Children = { listLayout }
+            };
+
+            var listSection = new StackLayout
+            {
+                Spacing = 0,
+                VerticalOptions = LayoutOptions.FillAndExpand,
+                Children =
+                {
+                    Subtitle,
+                    new BoxView
+                    {
+                        HeightRequest = 1,
+                        HorizontalOptions = LayoutOptions.FillAndExpand,
+                        BackgroundColor = Color.White
+                    },
+                    listContainer
+                }
+            };
+
+            var header = new StackLayout
+            {
+                VerticalOptions = LayoutOptions.Fill,
+                HorizontalOptions = LayoutOptions.FillAndExpand,
+                BackgroundColor = primaryColor,
+                Padding = new Thickness(0, 20, 0, 0),
+                Orientation = StackOrientation.Vertical,
+                Children = { Title }
+            };
+
+            var searchBar = new StackLayout
+            {
+                Orientation = StackOrientation.Horizontal,
+                HeightRequest = 44,
+                Padding = new Thickness(0, 20, 0, 20),
+                Children = { entryTicket, btnSearch }
+            };
+
+            var mainLayout = new StackLayout
+            {
+                Spacing = 0,
+                VerticalOptions = LayoutOptions.FillAndExpand,
+                HorizontalOptions = LayoutOptions.FillAndExpand,
+                Margin = new Thickness(0, -19, 0, -19),
+                Children = { header, searchBar, listSection }
+            };
+
+            Content = new Xamarin.Forms.PancakeView.PancakeView
+            {
+                CornerRadius = new CornerRadius(26, 26, 0, 0),
+                Padding = new Thickness(26),
+                BackgroundColor = primaryColor,
+                Content = mainLayout
+            };
+        }
     }
 }
