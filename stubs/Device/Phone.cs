@@ -136,10 +136,13 @@ namespace BriteDex.Device
             {
                 Thread.Sleep(20);
                 var now = DateTime.UtcNow;
-                if ((now - start).TotalSeconds < waitSeconds || !ui.Idle && (now - start).TotalSeconds < waitSeconds + 30)
+                var elapsed = (now - start).TotalSeconds - waitSeconds;
+                if (elapsed < 0 || !ui.Idle && elapsed < 30)
                     continue;
+                // Quiet for a moment with no handler still running (or a dialog waiting for the user), quiet for
+                // over a second (a handler waiting on more than a short delay), or work that keeps coming back for 10 s.
                 var idle = (now - ui.LastWork).TotalSeconds;
-                if (idle > 0.2 && (ui.Operations <= 0 || activity?.Dialogs.Count > 0) || idle > 3)
+                if (idle > 0.2 && (ui.Operations <= 0 || activity?.Dialogs.Count > 0) || idle > 1.5 || elapsed > 10)
                     return;
             }
         }

@@ -2,12 +2,13 @@
 using System;
 using System.Collections.Concurrent;
 using System.Threading;
+using Xamarin.Forms.Internals;
 
 namespace BriteDex.Device
 {
     public class UiThread : SynchronizationContext
     {
-        readonly BlockingCollection<Action> queue = new BlockingCollection<Action>();
+        readonly BlockingCollection<(Action, object)> queue = new BlockingCollection<(Action, object)>();
         readonly Thread thread;
         int operations;
         volatile bool busy;
@@ -27,7 +28,7 @@ namespace BriteDex.Device
         public bool Idle => !busy && queue.Count == 0;
         public int Operations => operations;
 
-        public override void Post(SendOrPostCallback d, object state) => queue.Add(() => d(state));
+        public override void Post(SendOrPostCallback d, object state) => queue.Add((() => d(state), state));
 
         public override void Send(SendOrPostCallback d, object state)
         {
@@ -39,7 +40,7 @@ namespace BriteDex.Device
             Exception error = null;
             using (var done = new ManualResetEventSlim())
             {
-                queue.Add(() =>
+                queue.Add((() =>
                 {
                     try
                     {
@@ -50,7 +51,7 @@ namespace BriteDex.Device
                         error = e;
                     }
                     done.Set();
-                });
+                }, null));
                 done.Wait();
             }
             if (error != null)
@@ -69,7 +70,7 @@ namespace BriteDex.Device
                 busy = true;
                 try
                 {
-                    work();
+                    work.Item1();
                     AfterWork?.Invoke();
                 }
                 catch (Exception e)
@@ -77,7 +78,9 @@ namespace BriteDex.Device
                     // On Android an unhandled exception on the UI thread ends the app; here it is shown and the phone goes on.
                     Console.WriteLine("! unhandled " + e);
                 }
-                LastWork = DateTime.UtcNow;
+                // Animation frames (posted with their Ticker) do not count as the app being at work.
+                if (!(work.Item2 is Ticker))
+                    LastWork = DateTime.UtcNow;
                 busy = false;
             }
         }

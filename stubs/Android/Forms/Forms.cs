@@ -98,29 +98,33 @@ namespace Xamarin.Forms
 
             public Color GetNamedColor(string name) => Color.Default;
             public Task<Stream> GetStreamAsync(Uri uri, CancellationToken cancellationToken) => http.GetStreamAsync(uri);
-            public IIsolatedStorageFile GetUserStoreForApplication() => throw new NotSupportedException();
+            public IIsolatedStorageFile GetUserStoreForApplication() => new IsolatedStorageFile();
             public void OpenUriAction(Uri uri) => Console.WriteLine("opens " + uri);
             public void QuitApplication() => Console.WriteLine("the app quits");
             public SizeRequest GetNativeSize(VisualElement view, double widthConstraint, double heightConstraint) => new SizeRequest(new Size(0, 0));
         }
 
-        // Animations step every 16 ms on the UI thread.
+        // Animations step every 16 ms on the UI thread (posted with the ticker, so the phone can tell frames from work).
         class UiTicker : Ticker
         {
-            bool enabled;
+            Timer timer;
 
-            protected override void EnableTimer()
-            {
-                enabled = true;
-                Device.StartTimer(TimeSpan.FromMilliseconds(16), () =>
-                {
-                    if (enabled)
-                        SendSignals(-1);
-                    return enabled;
-                });
-            }
+            protected override void EnableTimer() => timer = new Timer(_ => UiContext.Post(__ => SendSignals(-1), this), null, 16, 16);
 
-            protected override void DisableTimer() => enabled = false;
+            protected override void DisableTimer() => timer?.Dispose();
+        }
+
+        // The app's own storage (Forms caches downloaded images there), in the data folder.
+        class IsolatedStorageFile : IIsolatedStorageFile
+        {
+            static string Full(string path) => Path.Combine(DataFolder, "files", path);
+
+            public Task CreateDirectoryAsync(string path) => Task.FromResult(Directory.CreateDirectory(Full(path)));
+            public Task<bool> GetDirectoryExistsAsync(string path) => Task.FromResult(Directory.Exists(Full(path)));
+            public Task<bool> GetFileExistsAsync(string path) => Task.FromResult(File.Exists(Full(path)));
+            public Task<DateTimeOffset> GetLastWriteTimeAsync(string path) => Task.FromResult(new DateTimeOffset(File.GetLastWriteTime(Full(path))));
+            public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access) => OpenFileAsync(path, mode, access, FileShare.Read);
+            public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access, FileShare share) => Task.FromResult<Stream>(new FileStream(Full(path), mode, access, share));
         }
 
         class SystemResourcesProvider : ISystemResourcesProvider

@@ -26,6 +26,7 @@ namespace Xamarin.Forms.Platform.Android
             Application.Current = application;
             MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, (page, args) => Dialogs.Add(args));
             MessagingCenter.Subscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName, (page, args) => Dialogs.Add(args));
+            application.DescendantAdded += (sender, e) => { if (e.Element is VisualElement element) GetRenderer(element); };
             Update();
         }
 
@@ -57,8 +58,9 @@ namespace Xamarin.Forms.Platform.Android
         // The top modal page, else the main page.
         public Page TopPage => application?.MainPage?.Navigation.ModalStack.LastOrDefault() ?? application?.MainPage;
 
-        // Called by the phone after each piece of UI work: pages newly on screen appear (the others disappear),
-        // are platform-enabled (so their alerts show) and get the phone's size.
+        // Called by the phone after each piece of UI work: pages newly on screen get renderers, appear (the others
+        // disappear), are platform-enabled (so their alerts show) and get the phone's size. Elements added later get
+        // their renderers as they are added.
         public void Update()
         {
             var now = Shown(TopPage).ToList();
@@ -69,7 +71,11 @@ namespace Xamarin.Forms.Platform.Android
             foreach (var page in old.Where(p => !now.Contains(p)))
                 page.SendDisappearing();
             foreach (var page in now)
+            {
                 page.IsPlatformEnabled = true;
+                foreach (var element in new[] { page }.Concat(((IElementController)page).Descendants()).OfType<VisualElement>())
+                    GetRenderer(element);
+            }
             foreach (var page in now)
                 page.Layout(new Rectangle(0, 0, 360, 640));
             foreach (var page in now.Where(p => !old.Contains(p)))
@@ -95,6 +101,14 @@ namespace Xamarin.Forms.Platform.Android
                 renderer = (IVisualElementRenderer)(type.GetConstructor(new[] { typeof(Context) }) != null ? Activator.CreateInstance(type, this) : Activator.CreateInstance(type));
             renderers.Add(element, renderer);
             renderer?.SetElement(element);
+            // Forms-Android's own scroll view renderer: it makes the scrolls the app asks for.
+            if (renderer == null && element is ScrollView scroll)
+                scroll.ScrollToRequested += (sender, e) =>
+                {
+                    var point = e.Mode == ScrollToMode.Element ? scroll.GetScrollPositionForElement((VisualElement)e.Element, e.Position) : new Point(e.ScrollX, e.ScrollY);
+                    scroll.SetScrolledPosition(point.X, point.Y);
+                    scroll.SendScrollFinished();
+                };
             return renderer;
         }
     }
