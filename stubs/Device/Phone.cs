@@ -35,6 +35,7 @@ namespace BriteDex.Device
         readonly HashSet<object> dialogsShown = new HashSet<object>();
         readonly List<(GoogleMap, Marker)> markers = new List<(GoogleMap, Marker)>();
         TextWriter output;
+        bool swatches;
         StringBuilder screen;
         FormsAppCompatActivity activity;
         int opened, shared, created;
@@ -171,6 +172,7 @@ namespace BriteDex.Device
             Page page = PopupNavigation.Instance.PopupStack.LastOrDefault() ?? activity.TopPage;
             var toolbar = new List<ToolbarItem>();
             var bars = "";
+            View titleView = null;
             while (page != null)
             {
                 toolbar.AddRange(page.ToolbarItems);
@@ -183,6 +185,7 @@ namespace BriteDex.Device
                 {
                     bars += navigation.Navigation.NavigationStack.Count > 1 ? " (back)" : "";
                     page = navigation.CurrentPage;
+                    titleView = NavigationPage.GetHasNavigationBar(page) ? NavigationPage.GetTitleView(page) : null;
                 }
                 else if (page is IPageContainer<Page> container)
                     page = container.CurrentPage;
@@ -194,6 +197,8 @@ namespace BriteDex.Device
             screen.AppendLine($"== {page.GetType().Name} \"{page.Title}\"{bars} ==");
             foreach (var item in toolbar)
                 Line(0, $"Toolbar \"{item.Text}\"", Verbs("tap", _ => ((IMenuItemController)item).Activate()));
+            if (titleView != null)
+                Walk(titleView, 0);
             Walk(page, 0);
             foreach (var dialog in activity.Dialogs)
                 screen.Append(Describe(dialog));
@@ -204,6 +209,7 @@ namespace BriteDex.Device
 
         void Line(int depth, string text, Dictionary<string, Action<string>> verbs = null)
         {
+            swatches = false;
             if (verbs?.Count > 0)
                 items.Add(verbs);
             screen.AppendLine(new string(' ', depth * 2) + (verbs?.Count > 0 ? $"[{items.Count}] " : "") + text);
@@ -322,6 +328,15 @@ namespace BriteDex.Device
                             Walk(Row(itemsView, item), d + 1);
                         });
                     break;
+                case Frame frame when frame.Content == null && frame.BackgroundColor != Color.Default:
+                    // Empty coloured frames (a grid of colours) next to each other share a line.
+                    var colour = "#" + frame.BackgroundColor.ToHex().Substring(3);
+                    if (swatches)
+                        screen.Insert(screen.Length - System.Environment.NewLine.Length, " " + colour);
+                    else
+                        Line(depth, "Colours " + colour);
+                    swatches = true;
+                    return;
                 case IndicatorView dots:
                     text = "Dots " + string.Concat(Enumerable.Range(0, dots.Count).Select(i => i == dots.Position ? "●" : "○"));
                     break;
