@@ -53,14 +53,17 @@ namespace BriteDex.Device
                 foreach (var popup in PopupNavigation.Instance.PopupStack)
                     popup.IsPlatformEnabled = true;
             };
-            return Run(() =>
-            {
-                var type = Assembly.Load("BriteDex.Droid").GetTypes().First(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true);
-                activity = (FormsAppCompatActivity)Activator.CreateInstance(type);
-                activity.PerformCreate(null);
-                activity.PerformStart();
-                activity.PerformResume();
-            });
+            return Run(Launch);
+        }
+
+        // The launcher starts the MainLauncher activity: create, start, resume.
+        void Launch()
+        {
+            var type = Assembly.Load("BriteDex.Droid").GetTypes().First(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true);
+            activity = (FormsAppCompatActivity)Activator.CreateInstance(type);
+            activity.PerformCreate(null);
+            activity.PerformStart();
+            activity.PerformResume();
         }
 
         public string Do(string commandLine)
@@ -80,7 +83,7 @@ namespace BriteDex.Device
                 case "ok": case "cancel": case "choose": return Run(() => { if (!Answer(verb, n)) Console.WriteLine("no dialog to " + verb); });
                 case "marker": case "info": return Run(() => Marker(verb, n));
                 case "pause": case "quit": return activity.IsFinishing ? "" : Run(() => { activity.PerformPause(); activity.PerformStop(); });
-                case "resume": return Run(() => { activity.PerformStart(); activity.PerformResume(); });
+                case "resume": return Run(() => { if (activity.IsFinishing) Launch(); else { activity.PerformStart(); activity.PerformResume(); } });
                 case "offline": case "online": return Run(() => Connectivity.NetworkAccess = verb == "online" ? NetworkAccess.Internet : NetworkAccess.None);
                 case "wait": return Run(() => { }, double.Parse(arg, CultureInfo.InvariantCulture));
             }
@@ -158,7 +161,7 @@ namespace BriteDex.Device
                 return;
             activity.PerformPause();
             activity.PerformStop();
-            Console.WriteLine("the app is closed");
+            Console.WriteLine("the app is closed (resume launches it again)");
         }
 
         static FlyoutPage Flyout(Page page) => page as FlyoutPage ?? (page is IPageContainer<Page> container ? Flyout(container.CurrentPage) : null);

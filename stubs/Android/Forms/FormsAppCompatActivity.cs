@@ -47,6 +47,10 @@ namespace Xamarin.Forms.Platform.Android
         {
             base.OnStop();
             application?.SendSleep();
+            if (!IsFinishing)
+                return;
+            MessagingCenter.Unsubscribe<Page, AlertArguments>(this, Page.AlertSignalName);
+            MessagingCenter.Unsubscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName);
         }
 
         public override void OnBackPressed()
