@@ -35,7 +35,7 @@ namespace BriteDex.Device
         readonly HashSet<object> dialogsShown = new HashSet<object>();
         readonly List<(GoogleMap, Marker)> markers = new List<(GoogleMap, Marker)>();
         TextWriter output;
-        bool swatches;
+        string swatches;
         StringBuilder screen;
         FormsAppCompatActivity activity;
         int opened, shared, created;
@@ -212,7 +212,7 @@ namespace BriteDex.Device
 
         void Line(int depth, string text, Dictionary<string, Action<string>> verbs = null)
         {
-            swatches = false;
+            swatches = null;
             if (verbs?.Count > 0)
                 items.Add(verbs);
             screen.AppendLine(new string(' ', depth * 2) + (verbs?.Count > 0 ? $"[{items.Count}] " : "") + text);
@@ -332,13 +332,10 @@ namespace BriteDex.Device
                         });
                     break;
                 case Frame frame when frame.Content == null && frame.BackgroundColor != Color.Default:
-                    // Empty coloured frames (a grid of colours) next to each other share a line.
-                    var colour = "#" + frame.BackgroundColor.ToHex().Substring(3);
-                    if (swatches)
-                        screen.Insert(screen.Length - System.Environment.NewLine.Length, " " + colour);
-                    else
-                        Line(depth, "Colours " + colour);
-                    swatches = true;
+                    Swatch(depth, "Colours", " #" + frame.BackgroundColor.ToHex().Substring(3));
+                    return;
+                case BoxView dot when dot.CornerRadius != default(CornerRadius):
+                    Swatch(depth, "Dots ", dot.Opacity < 1 ? "○" : "●");
                     return;
                 case IndicatorView dots:
                     text = "Dots " + string.Concat(Enumerable.Range(0, dots.Count).Select(i => i == dots.Position ? "●" : "○"));
@@ -353,6 +350,16 @@ namespace BriteDex.Device
                 add(depth);
             foreach (var child in children.ToList())
                 Walk(child, depth);
+        }
+
+        // Empty coloured frames (a grid of colours) or round boxes (carousel dots) next to each other share a line.
+        void Swatch(int depth, string kind, string token)
+        {
+            if (swatches == kind)
+                screen.Insert(screen.Length - System.Environment.NewLine.Length, token);
+            else
+                Line(depth, kind + token);
+            swatches = kind;
         }
 
         // The sp size the font renderers set on the native text view.
