@@ -341,6 +341,15 @@ namespace BriteDex.Device
                     text = "Dots " + string.Concat(Enumerable.Range(0, dots.Count).Select(i => i == dots.Position ? "●" : "○"));
                     break;
             }
+            // A native Android button a renderer put on screen (e.g. Facebook's login button): a tap clicks it.
+            if (text == null && Control(element as VisualElement) is Android.Widget.Button native)
+            {
+                text = $"{element.GetType().Name} \"{native.Text}\"";
+                verbs["tap"] = _ => native.PerformClick();
+            }
+            // Touches go through input-transparent views to what lies below.
+            if ((element as VisualElement)?.InputTransparent == true)
+                verbs.Clear();
             if (text != null || verbs.Count > 0)
             {
                 Line(depth, text ?? "(tap)", verbs);
@@ -363,9 +372,15 @@ namespace BriteDex.Device
         }
 
         // The sp size the font renderers set on the native text view.
+        object Control(VisualElement element)
+        {
+            var renderer = element == null ? null : activity.GetRenderer(element);
+            return renderer?.GetType().GetProperty("Control")?.GetValue(renderer);
+        }
+
         string Size(VisualElement element)
         {
-            var control = activity.GetRenderer(element)?.GetType().GetProperty("Control")?.GetValue(activity.GetRenderer(element)) as Android.Widget.TextView;
+            var control = Control(element) as Android.Widget.TextView;
             return control?.TextSize > 0 ? $" {control.TextSize}{(control.TextSizeUnit == Android.Util.ComplexUnitType.Sp ? "sp" : "px")}" : "";
         }
 
