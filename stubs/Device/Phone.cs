@@ -241,10 +241,10 @@ namespace BriteDex.Device
             switch (element)
             {
                 case Label label:
-                    text = $"Label \"{label.FormattedText?.ToString() ?? label.Text}\"{Size(label)}";
+                    text = $"Label {Quote(label.FormattedText?.ToString() ?? label.Text)}{Size(label)}";
                     break;
                 case Button button:
-                    text = $"Button \"{button.Text}\"{Size(button)}{Source(button.ImageSource)}{(button.IsEnabled ? "" : " (disabled)")}";
+                    text = $"Button {Quote(button.Text)}{Size(button)}{Source(button.ImageSource)}{(button.IsEnabled ? "" : " (disabled)")}";
                     verbs["tap"] = _ =>
                     {
                         var toggled = button.GetType().GetProperty("IsToggled");
@@ -260,11 +260,11 @@ namespace BriteDex.Device
                     text = "Image" + Source(image.Source);
                     break;
                 case Entry entry:
-                    text = string.IsNullOrEmpty(entry.Text) ? $"Entry ({entry.Placeholder})" : $"Entry \"{entry.Text}\"";
+                    text = string.IsNullOrEmpty(entry.Text) ? $"Entry ({entry.Placeholder})" : "Entry " + Quote(entry.Text);
                     verbs["type"] = value => entry.Text = value;
                     break;
                 case Editor editor:
-                    text = string.IsNullOrEmpty(editor.Text) ? $"Editor ({editor.Placeholder})" : $"Editor \"{editor.Text}\"";
+                    text = string.IsNullOrEmpty(editor.Text) ? $"Editor ({editor.Placeholder})" : "Editor " + Quote(editor.Text);
                     verbs["type"] = value => editor.Text = value;
                     break;
                 case Picker picker:
@@ -352,7 +352,7 @@ namespace BriteDex.Device
                 verbs.Clear();
             if (text != null || verbs.Count > 0)
             {
-                Line(depth, text ?? "(tap)", verbs);
+                Line(depth, (text ?? "(tap)") + ((element as VisualElement)?.Opacity < 1 ? $" (opacity {((VisualElement)element).Opacity})" : ""), verbs);
                 depth++;
             }
             foreach (var add in more)
@@ -383,6 +383,8 @@ namespace BriteDex.Device
             var control = Control(element) as Android.Widget.TextView;
             return control?.TextSize > 0 ? $" {control.TextSize}{(control.TextSizeUnit == Android.Util.ComplexUnitType.Sp ? "sp" : "px")}" : "";
         }
+
+        static string Quote(string text) => "\"" + text?.Replace("\r", "").Replace("\n", "\\n") + "\"";
 
         static string Source(ImageSource source) => source is FileImageSource file ? " " + file.File
             : source is UriImageSource uri ? " " + uri.Uri : source is FontImageSource font ? " glyph " + font.Glyph : source != null ? " (image)" : "";
