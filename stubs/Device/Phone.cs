@@ -115,7 +115,6 @@ namespace BriteDex.Device
                 if (created == before)
                     break;
             }
-            var text = new StringBuilder();
             foreach (var line in Browser.Opened.Skip(opened).Concat(Share.Shared.Skip(shared)))
                 Console.WriteLine(line);
             opened = Browser.Opened.Count;
@@ -174,7 +173,7 @@ namespace BriteDex.Device
             screen = new StringBuilder();
             Page page = PopupNavigation.Instance.PopupStack.LastOrDefault() ?? activity.TopPage;
             var toolbar = new List<ToolbarItem>();
-            var bars = "";
+            var bars = activity.RequestedOrientation == Android.Content.PM.ScreenOrientation.FullSensor ? " (rotates)" : "";
             View titleView = null;
             while (page != null)
             {
@@ -244,13 +243,10 @@ namespace BriteDex.Device
                     text = $"Label {Quote(label.FormattedText?.ToString() ?? label.Text)}{Size(label)}";
                     break;
                 case Button button:
-                    text = $"Button {Quote(button.Text)}{Size(button)}{Source(button.ImageSource)}{(button.IsEnabled ? "" : " (disabled)")}";
-                    verbs["tap"] = _ =>
-                    {
-                        var toggled = button.GetType().GetProperty("IsToggled");
-                        toggled?.SetValue(button, !(bool)toggled.GetValue(button));
-                        button.SendClicked();
-                    };
+                    // A toggle button (BriteDex.Controls) toggles itself when clicked.
+                    var toggled = button.GetType().GetProperty("IsToggled")?.GetValue(button);
+                    text = $"Button {Quote(button.Text)}{Size(button)}{Source(button.ImageSource)}{(button.IsEnabled ? "" : " (disabled)")}{(toggled == null ? "" : (bool)toggled ? " (on)" : " (off)")}";
+                    verbs["tap"] = _ => button.SendClicked();
                     break;
                 case ImageButton imageButton:
                     text = "ImageButton" + Source(imageButton.Source);
@@ -294,7 +290,7 @@ namespace BriteDex.Device
                     text = $"Video {(video.Source as UriVideoSource)?.Uri} ({(video.IsPlaying ? "playing" : "stopped")})";
                     break;
                 case Map map:
-                    text = "Map";
+                    text = $"Map centre {map.VisibleRegion?.Center.Latitude},{map.VisibleRegion?.Center.Longitude} radius {map.VisibleRegion?.Radius.Meters / 1000} km" + (map.IsShowingUser ? ", user shown" : "");
                     more.Add(d => Markers(map, d));
                     break;
                 case ListView list:
@@ -352,7 +348,7 @@ namespace BriteDex.Device
                 verbs.Clear();
             if (text != null || verbs.Count > 0)
             {
-                Line(depth, (text ?? "(tap)") + ((element as VisualElement)?.Opacity < 1 ? $" (opacity {((VisualElement)element).Opacity})" : ""), verbs);
+                Line(depth, (text ?? "(tap)") + ((element as VisualElement)?.Opacity < 1 ? FormattableString.Invariant($" (opacity {((VisualElement)element).Opacity})") : ""), verbs);
                 depth++;
             }
             foreach (var add in more)
@@ -381,7 +377,7 @@ namespace BriteDex.Device
         string Size(VisualElement element)
         {
             var control = Control(element) as Android.Widget.TextView;
-            return control?.TextSize > 0 ? $" {control.TextSize}{(control.TextSizeUnit == Android.Util.ComplexUnitType.Sp ? "sp" : "px")}" : "";
+            return control?.TextSize > 0 ? FormattableString.Invariant($" {control.TextSize}{(control.TextSizeUnit == Android.Util.ComplexUnitType.Sp ? "sp" : "px")}") : "";
         }
 
         static string Quote(string text) => "\"" + text?.Replace("\r", "").Replace("\n", "\\n") + "\"";

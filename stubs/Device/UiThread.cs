@@ -24,8 +24,10 @@ namespace BriteDex.Device
 
         public DateTime LastWork { get; private set; } = DateTime.UtcNow;
 
-        // Busy, work waiting, or async void methods (handlers) not yet finished.
+        // No work running or waiting.
         public bool Idle => !busy && queue.Count == 0;
+
+        // Async void methods (event handlers) started on this thread and not yet finished.
         public int Operations => operations;
 
         public override void Post(SendOrPostCallback d, object state) => queue.Add((() => d(state), state));
