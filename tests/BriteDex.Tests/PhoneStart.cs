@@ -14,6 +14,7 @@ namespace BriteDex.Tests
                 Environment.SetEnvironmentVariable(name, null);
             foreach (var setting in settings)
                 Environment.SetEnvironmentVariable(setting.Split('=')[0], setting.Substring(setting.IndexOf('=') + 1));
+            Xamarin.Essentials.Connectivity.NetworkAccess = Xamarin.Essentials.NetworkAccess.Internet;
             var phone = new Phone();
             phone.Start();
             return phone;
