@@ -384,6 +384,7 @@ namespace BriteDex.Views
             lblMessage.Text = "";
             if (!btnInvia.IsVisible)
                 btnInvia.IsVisible = true;
+            btnInvia.IsEnabled = true;
         }
 
         bool IsValidEmail(string email)
