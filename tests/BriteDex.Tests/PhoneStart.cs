@@ -15,6 +15,8 @@ namespace BriteDex.Tests
             foreach (var setting in settings)
                 Environment.SetEnvironmentVariable(setting.Split('=')[0], setting.Substring(setting.IndexOf('=') + 1));
             Xamarin.Essentials.Connectivity.NetworkAccess = Xamarin.Essentials.NetworkAccess.Internet;
+            // As in a new process, the previous app's message subscriptions are gone.
+            typeof(Xamarin.Forms.MessagingCenter).GetMethod("ClearSubscribers", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).Invoke(null, null);
             var phone = new Phone();
             phone.Start();
             return phone;

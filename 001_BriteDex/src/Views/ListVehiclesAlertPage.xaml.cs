@@ -70,9 +70,12 @@ namespace BriteDex.Views
                 else
                 {
                     // The payload is "id|title"; "0|_" marks an empty choice, so the caller gets
-                    // an answer even when this type has no vehicles.
-                    Xamarin.Forms.MessagingCenter.Send<App, String>(Xamarin.Forms.Application.Current as App, myTypesVehEvt, "0|_");
-                    Navigation.PopAsync();
+                    // an answer even when this type has no vehicles, once this page is pushed.
+                    Device.BeginInvokeOnMainThread(() =>
+                    {
+                        Xamarin.Forms.MessagingCenter.Send<App, String>(Xamarin.Forms.Application.Current as App, myTypesVehEvt, "0|_");
+                        Navigation.PopAsync();
+                    });
                 }
             }
         }

@@ -181,6 +181,7 @@ namespace BriteDex.Views
 
         async void LoginGoogleClicked(object sender, EventArgs evt)
         {
+            _googleClientManager.OnLogin -= OnLoginCompleted;
             _googleClientManager.OnLogin += OnLoginCompleted;
 
             try

@@ -17,6 +17,7 @@ namespace BriteDex.Views
     {
         int vehicleId;
         int profileId;
+        ReservationPopup motivePopup;
         JavaScriptSerializer js = new JavaScriptSerializer();
         User u;
         Labels ProfiloTitoloLabel;
@@ -170,7 +171,7 @@ namespace BriteDex.Views
                         if (await SaveUser(m))
                         {
                             vehicleId = _id;
-                            Models.Vehicle v = Globals.Settings.vehicles.First(lm => lm.id == _id);
+                            Models.Vehicle v = Globals.Settings.vehicles.FirstOrDefault(lm => lm.id == _id);
                             if (v != null)
                             {
                                 if (!String.IsNullOrEmpty(v.icon))
@@ -190,10 +191,11 @@ namespace BriteDex.Views
             });
 
             // This subscriber is the page itself, so the handler is keyed to this instance and
-            // only ReservationPopup senders reach it.
+            // only the popup this page opened reaches it.
             MessagingCenter.Unsubscribe<ReservationPopup, string>(this, "motivePro");
             MessagingCenter.Subscribe<ReservationPopup, string>(this, "motivePro", async (ReservationPopup sender, string arg) =>
             {
+                if (sender != motivePopup) return;
                 if (Utils.AppIsOnline())
                 {
                     int _id = 0;
@@ -293,7 +295,7 @@ namespace BriteDex.Views
 
         async void Motive_Tapped(object sender, EventArgs e)
         {
-            await PopupNavigation.Instance.PushAsync(new ReservationPopup("motivePopUp"));
+            await PopupNavigation.Instance.PushAsync(motivePopup = new ReservationPopup("motivePopUp"));
         }
 
         async void Mezzo_Tapped(object sender, EventArgs e)

@@ -19,6 +19,7 @@ namespace BriteDex.Views
     {
         int vehicleId;
         int profileId;
+        ReservationPopup motivePopup;
 
 
         Labels RegistrazioneTitleLabel;
@@ -100,7 +101,7 @@ namespace BriteDex.Views
                 int _id = 0;
                 int.TryParse(arg.Split('|')[0], out _id);
                 vehicleId = _id;
-                var vehicle = Globals.Settings.vehicles.First(m => m.id == _id);
+                var vehicle = Globals.Settings.vehicles.FirstOrDefault(m => m.id == _id);
                 if (vehicle != null)
                 {
                     labelMezzo.Text = vehicle.title;
@@ -110,6 +111,7 @@ namespace BriteDex.Views
             MessagingCenter.Unsubscribe<ReservationPopup, string>(this, "motiveReg");
             MessagingCenter.Subscribe<ReservationPopup, string>(this, "motiveReg", (sender, arg) =>
             {
+                if (sender != motivePopup) return;
                 int _id = 0;
                 int.TryParse(arg.Split('|')[0], out _id);
                 labelMotive.Text = arg.Split('|')[1];
@@ -236,7 +238,7 @@ namespace BriteDex.Views
 
         async void tapMotive_Tapped(object sender, EventArgs e)
         {
-            await PopupNavigation.Instance.PushAsync(new ReservationPopup("motivePopUp"), true);   
+            await PopupNavigation.Instance.PushAsync(motivePopup = new ReservationPopup("motivePopUp"), true);   
         }
 
         async void tapMezzo_Tapped(object sender, EventArgs e)

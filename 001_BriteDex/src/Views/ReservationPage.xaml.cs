@@ -33,6 +33,7 @@ namespace BriteDex.Views
         #endregion
 
         private int profileId;
+        private ReservationPopup motivePopup;
         private int vehicleClassId;
         private int vehicleId;
         private User u = null;
@@ -236,6 +237,7 @@ namespace BriteDex.Views
             MessagingCenter.Unsubscribe<ReservationPopup, string>(this, "motive");
             MessagingCenter.Subscribe<ReservationPopup, string>(this, "motive", (sender, arg) =>
             {
+                if (sender != motivePopup) return;
                 // The motive message is "id|title"; an id that doesn't parse leaves profileId at
                 // 0.
                 var id = 0; int.TryParse(arg.Split('|')[0], out id);
@@ -255,7 +257,7 @@ namespace BriteDex.Views
                 var _id = 0; int.TryParse(arg.Split('|')[0], out _id);
                 vehicleId = _id;
 
-                var vec = Globals.Settings.vehicles.First(m => m.id == _id); 
+                var vec = Globals.Settings.vehicles.FirstOrDefault(m => m.id == _id); 
                 if(vec != null)
                 {
                     vehicleClassId = vec.classeVeicoloId;
@@ -451,7 +453,7 @@ namespace BriteDex.Views
         // Select motive
         async void Motive_Tapped(object sender, EventArgs e)
         {
-            await Rg.Plugins.Popup.Services.PopupNavigation.Instance.PushAsync(new ReservationPopup("motivePopUp"), true);
+            await Rg.Plugins.Popup.Services.PopupNavigation.Instance.PushAsync(motivePopup = new ReservationPopup("motivePopUp"), true);
         }
 
         // Date selected

@@ -83,8 +83,8 @@ namespace BriteDex.Views
             // to this handler.
             CustomButton _sender = (CustomButton)sender;
 
-            // The same "id|title" text is sent under three message names, so subscribers to any of
-            // them get the choice. For example, profile 3 titled Work sends "3|Work".
+            // The same "id|title" text is sent under three message names; each page takes only the
+            // popup it opened. For example, profile 3 titled Work sends "3|Work".
             MessagingCenter.Send(this, "motive", _sender.id + "|" +_sender.Text);
             MessagingCenter.Send(this, "motiveReg", _sender.id + "|" + _sender.Text);
             MessagingCenter.Send(this, "motivePro", _sender.id + "|" + _sender.Text);

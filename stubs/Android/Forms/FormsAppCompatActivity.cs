@@ -113,6 +113,14 @@ namespace Xamarin.Forms.Platform.Android
                     scroll.SetScrolledPosition(point.X, point.Y);
                     scroll.SendScrollFinished();
                 };
+            // Its navigation renderer: a pop ends on a later turn of the UI thread (the fragment transaction).
+            if (renderer == null && element is NavigationPage navigation)
+                ((INavigationPageController)navigation).PopRequested += (sender, e) =>
+                {
+                    var done = new System.Threading.Tasks.TaskCompletionSource<bool>();
+                    Device.BeginInvokeOnMainThread(() => done.SetResult(true));
+                    e.Task = done.Task;
+                };
             return renderer;
         }
     }
