@@ -55,7 +55,10 @@ namespace Xamarin.Forms.Platform.Android
 
         public override void OnBackPressed()
         {
-            if (TopPage?.SendBackButtonPressed() != true)
+            // An open flyout drawer closes first, as Forms' Android flyout renderer does.
+            if (TopPage is FlyoutPage flyout && flyout.IsPresented)
+                flyout.IsPresented = false;
+            else if (TopPage?.SendBackButtonPressed() != true)
                 base.OnBackPressed();
         }
 
