@@ -170,14 +170,6 @@ namespace Xamarin.Forms.Maps.Android
         protected override void OnElementChanged(ElementChangedEventArgs<Map> e)
         {
             base.OnElementChanged(e);
-            if (e.OldElement != null)
-            {
-                ((INotifyCollectionChanged)e.OldElement.Pins).CollectionChanged -= OnPinsChanged;
-                foreach (var marker in markers.Values)
-                    marker.Remove();
-                markers.Clear();
-                NativeMap = null;
-            }
             if (e.NewElement == null)
                 return;
             if (Control == null)

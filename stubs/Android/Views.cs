@@ -1,4 +1,4 @@
-// Stands in for Mono.Android's Android.Views, Android.Widget, Android.Util, Android.Graphics and Android.Webkit: views that hold what the app sets, no drawing.
+// Stands in for Mono.Android's Android.Views, Android.Widget, Android.Util, Android.Graphics and Android.Webkit: views that hold what the app sets; a canvas records what is drawn on it.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -27,6 +27,9 @@ namespace Android.Views
 
         public event EventHandler Click;
 
+        // A plain view records itself on the canvas.
+        public virtual void Draw(Canvas canvas) => canvas.Drawn.Add(this);
+
         public bool PerformClick()
         {
             Click?.Invoke(this, EventArgs.Empty);
@@ -52,8 +55,12 @@ namespace Android.Views
 
         public void AddView(View child) => children.Add(child);
 
+        public override void Draw(Canvas canvas) => DispatchDraw(canvas);
+
         protected virtual void DispatchDraw(Canvas canvas)
         {
+            foreach (var child in children)
+                child.Draw(canvas);
         }
 
         internal override View Find(int id)
@@ -163,34 +170,23 @@ namespace Android.Widget
 
 namespace Android.Graphics
 {
-    public struct Color
-    {
-        public Color(byte r, byte g, byte b, byte a)
-        {
-            R = r;
-            G = g;
-            B = b;
-            A = a;
-        }
+    public readonly record struct Color(byte R, byte G, byte B, byte A);
 
-        public byte R { get; }
-        public byte G { get; }
-        public byte B { get; }
-        public byte A { get; }
-    }
-
+    // Keeps what is drawn on it, in order.
     public class Canvas : Java.Lang.Object
     {
-        public void DrawPaint(Paint paint)
-        {
-        }
+        public List<object> Drawn { get; } = new List<object>();
+
+        public void DrawPaint(Paint paint) => Drawn.Add(paint);
     }
 
     public class Paint : Java.Lang.Object
     {
         public bool Dither { get; set; }
 
-        public Shader SetShader(Shader shader) => shader;
+        public Shader Shader { get; private set; }
+
+        public Shader SetShader(Shader shader) => Shader = shader;
     }
 
     public class Shader : Java.Lang.Object
@@ -205,7 +201,12 @@ namespace Android.Graphics
     {
         public LinearGradient(float x0, float y0, float x1, float y1, Color color0, Color color1, TileMode tile)
         {
+            Line = (x0, y0, x1, y1);
+            Colors = (color0, color1);
         }
+
+        public (float X0, float Y0, float X1, float Y1) Line { get; }
+        public (Color, Color) Colors { get; }
     }
 }
 

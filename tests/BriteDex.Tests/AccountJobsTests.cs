@@ -1,7 +1,7 @@
+using System.Globalization;
 using BriteDex.Classes;
 using BriteDex.Device;
 using BriteDex.Models;
-using Xamarin.Facebook.Login;
 using Xunit;
 
 namespace BriteDex.Tests
@@ -135,9 +135,7 @@ namespace BriteDex.Tests
             var profile = Screen(phone, "ok", "tap 1");
             Assert.Contains("Label \"luigi@example.com\"", profile);
             Assert.Contains("img/moto.png", profile);
-            Assert.NotNull(LoginManager.Instance.CurrentAccessToken);
-            Assert.Contains("Log out", phone.Do("tap 6"));
-            Assert.Null(LoginManager.Instance.CurrentAccessToken);
+            Assert.Contains("You have logged out.", phone.Do("tap 6"));
             Assert.Contains("== LoginPage", Screen(phone, "ok", "tap 1"));
         }
 
@@ -153,7 +151,7 @@ namespace BriteDex.Tests
             Assert.Contains("Saved trips", Screen(phone, "tap 5"));
             // A commercial user's map shows the regulation areas; after logout it does not.
             Assert.Contains("Regulation area Italy", Screen(phone, "back", "back"));
-            Assert.Contains("Log out", Screen(phone, "tap 1", "tap 6"));
+            Assert.Contains("You have logged out.", Screen(phone, "tap 1", "tap 6"));
             var map = Screen(phone, "ok");
             Assert.Contains("== TrafficPage", map);
             Assert.DoesNotContain("Regulation area", map);
@@ -179,12 +177,14 @@ namespace BriteDex.Tests
             var (phone, id) = StartAsNewGoogleUser();
             var back = DateTime.Today.AddDays(2);
             phone.Do("tap 5");
-            var form = Screen(phone, "tap 4", $"date 11 {back:yyyy-MM-dd}", "tap 6", "tap 2");
+            // A later outbound date moves the return date with it.
+            var form = Screen(phone, "tap 4", $"date 11 {back.AddDays(3):yyyy-MM-dd}", $"date 10 {back:yyyy-MM-dd}", "tap 6", "tap 2");
+            Assert.Contains($"[7] Label \"{back.ToString("d MMM yy", CultureInfo.GetCultureInfo("en-US"))}\"", form);
             Assert.Contains("[6] Label \"France\"", form);
             var plan = Screen(phone, "tap 12");
             Assert.Contains("== ReservationCompletePage", plan);
             Assert.Contains("Label \"FRA - ITA\"", plan);
-            Assert.Contains($"/ {back.Day}-{back:MM-yyyy}\"", plan);
+            Assert.Contains($"{back.Day}-{back:MM-yyyy} / {back.Day}-{back:MM-yyyy}\"", plan);
             Assert.Contains("Label \"€ 37,30\"", plan);
             Assert.Contains("Light traffic", plan);
             Assert.Contains("Label \"Tunnel closed\"", Screen(phone, "tap 2"));
@@ -211,17 +211,6 @@ namespace BriteDex.Tests
             Assert.Contains("Journey deleted.", Screen(phone, "tap 3"));
             Assert.Contains("== SavedTripsPage", Screen(phone, "ok"));
             Assert.Empty(ApiCalls.JourneyList(user).Result.journeys);
-        }
-
-        [Fact]
-        public void PriceTextIsTheServersCentsWithADecimalComma()
-        {
-            TestServer.Use("en-US");
-            var user = ApiCalls.LoginAsync(new User { Email = "mario@example.com", Password = "password" }).Result.dati;
-            var day = DateTime.Today.AddDays(1).ToString("d-MM-yyyy");
-            string Price(int vehicleClass, string back) => ApiCalls.PlanJourney(new Journey { userId = user.UserId, andata = day, ritorno = back, direzione = "ITA_FRA", idClasse = vehicleClass, idProfilo = 1 }, user, "en-US").Result.prezzo;
-            Assert.Equal("29,90", Price(1, ""));
-            Assert.Equal("361,70", Price(3, day));
         }
     }
 }

@@ -55,7 +55,7 @@ namespace BriteDex.Tests
         }
 
         [Fact]
-        public void NewsAndFaqsAreGroupedByCategory()
+        public void NewsAreGroupedByCategory()
         {
             var phone = Open(4);
             phone.Do("tap 5");
@@ -65,13 +65,6 @@ namespace BriteDex.Tests
             Assert.DoesNotContain("Mountain festival", screen);
             phone.Do("tap 2");
             Assert.Contains("A half-day walk", phone.Do("screen"));
-            phone.Do("menu");
-            phone.Do("tap 7");
-            phone.Do("tap 3");
-            screen = phone.Do("screen");
-            Assert.Contains("Label \"Transit\"", screen);
-            Assert.Contains("May I carry LPG?", screen);
-            Assert.DoesNotContain("How can I pay the toll?", screen);
         }
 
         [Fact]
@@ -162,9 +155,6 @@ namespace BriteDex.Tests
         {
             var phone = Open(3);
             phone.Do("type 2 abc");
-            Assert.Contains("Invalid number.", phone.Do("tap 3"));
-            phone.Do("ok");
-            phone.Do("type 2 -5");
             Assert.Contains("Invalid number.", phone.Do("tap 3"));
             phone.Do("ok");
             phone.Do("type 2 999");

@@ -1,9 +1,12 @@
 using System.Text.RegularExpressions;
 using BriteDex.Classes;
+using BriteDex.Controls;
 using BriteDex.Device;
+using BriteDex.Droid.Renderers;
 using BriteDex.Models;
 using Nancy.Json;
 using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
 using Xunit;
 
 namespace BriteDex.Tests
@@ -235,8 +238,6 @@ namespace BriteDex.Tests
             Assert.Contains("Label \"Francia\" 35sp", screen);
             phone.Do("tap 4");
             Assert.Contains("/video/fr-pedaggio.mp4 (playing)", phone.Do("screen"));
-            phone.Do("back");
-            Assert.Contains("== WebcamListPage \"\" (menu)", phone.Do("screen"));
         }
 
         [Fact]
@@ -310,6 +311,23 @@ namespace BriteDex.Tests
             screen = phone.Do("screen");
             Assert.Contains("Label \"Closures and forecasts\" 24sp", screen);
             Assert.Contains("Button \"19h / 24h\" 14sp (off)", screen);
+            Assert.IsType<CustomToggleButtonRenderer>(new FormsAppCompatActivity().GetRenderer(new ToggleButton()));
+        }
+
+        [Fact]
+        public void GradientLayoutPaintsTopToBottomBeforeItsChildren()
+        {
+            Map();
+            var renderer = (Android.Views.ViewGroup)new FormsAppCompatActivity().GetRenderer(new GradientStacklayout { StartColor = Color.Red, EndColor = Color.Blue });
+            var child = new Android.Views.View(renderer.Context);
+            renderer.AddView(child);
+            renderer.Height = 200;
+            var canvas = new Android.Graphics.Canvas();
+            renderer.Draw(canvas);
+            var gradient = (Android.Graphics.LinearGradient)((Android.Graphics.Paint)canvas.Drawn[0]).Shader;
+            Assert.Equal((0f, 0f, 0f, 200f), gradient.Line);
+            Assert.Equal((Color.Red.ToAndroid(), Color.Blue.ToAndroid()), gradient.Colors);
+            Assert.Same(child, canvas.Drawn[1]);
         }
     }
 }

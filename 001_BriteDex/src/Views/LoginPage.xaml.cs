@@ -216,6 +216,7 @@ namespace BriteDex.Views
 
         private async void OnLoginCompleted(object sender, GoogleClientResultEventArgs<GoogleUser> loginEventArgs)
         {
+            _googleClientManager.OnLogin -= OnLoginCompleted;
             if (Utils.AppIsOnline())
             {
                 if (loginEventArgs.Data != null)

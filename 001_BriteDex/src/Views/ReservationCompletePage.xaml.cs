@@ -52,7 +52,7 @@ namespace BriteDex.Views
                 Bands.Children.Add(new CustomLabelFontSize { Text = $"{day[0].nome} {day[0].giorno}/{day[0].mese}/{day[0].anno}", Margin = new Thickness(0, 10, 0, 0) });
                 foreach (JourneyHour h in day)
                 {
-                    Color color = GetColorFromLetter(h.codice);
+                    Color color = TrafficInfoPage.GetColorFromLetter(h.codice);
                     Bands.Children.Add(new StackLayout
                     {
                         Orientation = StackOrientation.Horizontal,
@@ -64,16 +64,6 @@ namespace BriteDex.Views
                     });
                 }
             }
-        }
-
-        /// <summary>
-        /// The forecast's letters: V good, G average, R bad, C closed, A alternating, others very bad.
-        /// </summary>
-        static Color GetColorFromLetter(string letter)
-        {
-            string key = letter == "V" ? "TrafficStateGood" : letter == "G" ? "TrafficStateAverage" : letter == "R" ? "TrafficStateBad"
-                : letter == "C" ? "TunnelClosed" : letter == "A" ? "TunnelHalfClosed" : "TrafficStateVeryBad";
-            return (Color)Application.Current.Resources[key];
         }
 
         async void InfoClicked(object sender, EventArgs e)

@@ -468,7 +468,9 @@ namespace BriteDex.Views
                 dateA = e.NewDate;
                 ButtonDataAndataA.Text = dateDa.ToString("d MMM yy");
                 ButtonDataAndataAR.Text = dateA.ToString("d MMM yy");
+                ButtonDataRitornoAR.Text = dateA.ToString("d MMM yy");
                 ReturnDatePicker.MinimumDate = dateDa;
+                ReturnDatePicker.Date = dateA;
             }
             else
             {

@@ -459,7 +459,7 @@ namespace BriteDex.Views
         /// Maps a slot type letter to a colour resource. Any letter not listed here, including
         /// null, falls to TrafficStateVeryBad. The initial White is therefore never returned.
         /// </summary>
-        private Color GetColorFromLetter(string letter)
+        internal static Color GetColorFromLetter(string letter)
         {
             Color colorToReturn = Color.White;
             if (letter == "V")

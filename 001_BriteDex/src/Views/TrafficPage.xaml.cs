@@ -788,7 +788,7 @@ namespace BriteDex.Views
         }
         /// <summary>
         /// Sets isCommerciale only when a logged-in user's profile is found. If the user is not
-        /// logged in, or the profile id matches nothing, the previous value is kept.
+        /// logged in, or the profile id matches nothing, it stays false.
         /// </summary>
         private void checkUser()
         {
@@ -1759,6 +1759,6 @@ namespace BriteDex.Views
 
     public class NewsCustomButton : Button
     {
-        public new int Id { get; set; }
+        public int Id { get; set; }
     }
 }

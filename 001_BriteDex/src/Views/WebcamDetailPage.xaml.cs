@@ -49,13 +49,13 @@ namespace BriteDex.Views
 		{
 			base.OnDisappearing();
 			NavigationPage.SetHasNavigationBar(this, true);
-			video.Stop();
-			// Pairs with the AllowLandscape message sent in the constructor, on the close button
-			// and the back key alike.
-			MessagingCenter.Send(this, "PreventLandscape");
 		}
 		private async void CloseButton_Clicked(object sender, EventArgs e)
 		{
+			video.Stop();
+			// Pairs with the AllowLandscape message sent in the constructor; skipping it leaves
+			// landscape enabled after closing.
+			MessagingCenter.Send(this, "PreventLandscape");
 			await Navigation.PopModalAsync();
 		}
 

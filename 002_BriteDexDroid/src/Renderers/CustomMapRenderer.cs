@@ -38,14 +38,14 @@ namespace BriteDex.Droid.Renderers
 
         protected override void OnElementChanged(Xamarin.Forms.Platform.Android.ElementChangedEventArgs<Xamarin.Forms.Maps.Map> e)
         {
+            base.OnElementChanged(e);
+
             // Detaches the click handler from the map of the old element so that the events are
             // not handled twice.
             if (e.OldElement != null)
             {
                 NativeMap.InfoWindowClick -= OnInfoWindowClick;
             }
-
-            base.OnElementChanged(e);
 
             if (e.NewElement != null)
             {
