@@ -12,14 +12,31 @@ namespace BriteDex.Droid {
 		public partial class Drawable {
 			
 			public const int alert = 2131230720;
+			public const int apple = 2131230746;
+			public const int btn_fb = 2131230747;
+			public const int btn_google_light_normal = 2131230748;
+			public const int bubble_car_black = 2131230749;
+			public const int bubble_car_green = 2131230750;
+			public const int bubble_car_red = 2131230751;
+			public const int bubble_car_yellow = 2131230752;
+			public const int bubble_closed = 2131230753;
+			public const int cam = 2131230754;
 			public const int car_black = 2131230721;
 			public const int car_green = 2131230722;
 			public const int car_red = 2131230723;
 			public const int car_white = 2131230724;
 			public const int car_yellow = 2131230725;
+			public const int checkup = 2131230755;
 			public const int closed = 2131230726;
+			public const int distance = 2131230756;
+			public const int fm = 2131230757;
+			public const int gpl = 2131230758;
+			public const int hamburger = 2131230759;
 			public const int iconwebcam = 2131230727;
 			public const int info = 2131230728;
+			public const int limiti = 2131230760;
+			public const int logo_launch_screen = 2131230761;
+			public const int logo_topbar = 2131230762;
 			public const int magnifier_eng = 2131230729;
 			public const int magnifier_fra = 2131230730;
 			public const int magnifier_ita = 2131230731;
@@ -32,6 +49,8 @@ namespace BriteDex.Droid {
 			public const int pin_info = 2131230738;
 			public const int pin_red = 2131230739;
 			public const int pin_yellow = 2131230740;
+			public const int reload_blue = 2131230763;
+			public const int sorpasso = 2131230764;
 			public const int truck_black = 2131230741;
 			public const int truck_green = 2131230742;
 			public const int truck_red = 2131230743;

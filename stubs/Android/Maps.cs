@@ -136,9 +136,9 @@ namespace Android.Gms.Maps.Model
         public string Snippet { get; set; }
         public LatLng Position { get; set; }
         public BitmapDescriptor Icon { get; }
-        public bool IsInfoWindowShown { get; private set; }
-
-        public void ShowInfoWindow() => IsInfoWindowShown = true;
+        public void ShowInfoWindow()
+        {
+        }
 
         public void Remove() => map.Markers.Remove(this);
     }
@@ -224,9 +224,10 @@ namespace Plugin.CurrentActivity
     {
         public static CrossCurrentActivity Current { get; } = new CrossCurrentActivity();
 
-        public Activity Activity { get; set; }
         public Context AppContext => Application.Context;
 
-        public void Init(Activity activity, Bundle bundle) => Activity = activity;
+        public void Init(Activity activity, Bundle bundle)
+        {
+        }
     }
 }

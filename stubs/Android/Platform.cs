@@ -1,7 +1,9 @@
 // Stands in for Xamarin.Forms.Platform.Android: the renderer bases the app's renderers derive from, ExportRenderer and the conversions they call.
 using System;
 using System.ComponentModel;
+using System.Net.Http;
 using Android.Content;
+using Xamarin.Essentials;
 using Xamarin.Forms.Internals;
 using AButton = Android.Widget.Button;
 using AColor = Android.Graphics.Color;
@@ -134,9 +136,11 @@ namespace Xamarin.Forms.Platform.Android
         }
     }
 
-    // Loads the element's source into the native view and reports Navigated, as the real one does when the page has loaded.
+    // Loads the element's source and reports Navigated with the result, as the real one does when the page has loaded or failed.
     public class WebViewRenderer : ViewRenderer<WebView, AWebView>, IWebViewDelegate
     {
+        static readonly HttpClient http = new HttpClient();
+
         public WebViewRenderer(Context context) : base(context)
         {
         }
@@ -144,8 +148,6 @@ namespace Xamarin.Forms.Platform.Android
         protected override void OnElementChanged(ElementChangedEventArgs<WebView> e)
         {
             base.OnElementChanged(e);
-            if (e.OldElement != null)
-                e.OldElement.ReloadRequested -= OnReloadRequested;
             if (e.NewElement == null)
                 return;
             if (Control == null)
@@ -163,10 +165,23 @@ namespace Xamarin.Forms.Platform.Android
 
         void OnReloadRequested(object sender, EventArgs e) => Element.Source?.Load(this);
 
-        public void LoadUrl(string url)
+        // A GET of the page: Success when it is answered, Failure on an error status or while the phone is offline.
+        public async void LoadUrl(string url)
         {
-            Control.LoadUrl(url);
-            ((IWebViewController)Element).SendNavigated(new WebNavigatedEventArgs(WebNavigationEvent.NewPage, Element.Source, url, WebNavigationResult.Success));
+            var result = WebNavigationResult.Failure;
+            if (Connectivity.NetworkAccess == NetworkAccess.Internet)
+            {
+                try
+                {
+                    using (var response = await http.GetAsync(url))
+                        if (response.IsSuccessStatusCode)
+                            result = WebNavigationResult.Success;
+                }
+                catch (HttpRequestException)
+                {
+                }
+            }
+            ((IWebViewController)Element).SendNavigated(new WebNavigatedEventArgs(WebNavigationEvent.NewPage, Element.Source, url, result));
         }
 
         public void LoadHtml(string html, string baseUrl) => throw new NotSupportedException();
@@ -179,21 +194,7 @@ namespace Xamarin.Forms.Platform.Android
 
     public static class FontExtensions
     {
-        public static float ToScaledPixel(this Font self)
-        {
-            if (self.IsDefault)
-                return 14;
-            if (self.UseNamedSize)
-            {
-                switch (self.NamedSize)
-                {
-                    case NamedSize.Micro: return 10;
-                    case NamedSize.Small: return 12;
-                    case NamedSize.Large: return 18;
-                    default: return 14;
-                }
-            }
-            return (float)self.FontSize;
-        }
+        // The app names no text size: a font has Android's default size or its own.
+        public static float ToScaledPixel(this Font self) => self.IsDefault ? 14 : (float)self.FontSize;
     }
 }

@@ -226,9 +226,6 @@ namespace Android.Webkit
         }
 
         public WebSettings Settings { get; } = new WebSettings();
-        public string Url { get; private set; }
-
-        public void LoadUrl(string url) => Url = url;
     }
 
     // Android's defaults.

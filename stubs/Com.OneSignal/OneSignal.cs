@@ -1,5 +1,4 @@
-// Stand-in for the OneSignal push SDK: records the set-up calls and does nothing else.
-using System.Collections.Generic;
+// Stand-in for the OneSignal push SDK: takes the set-up calls and does nothing else.
 using Com.OneSignal.Abstractions;
 
 namespace Com.OneSignal.Abstractions
@@ -13,20 +12,12 @@ namespace Com.OneSignal
     {
         public static OneSignal Current { get; } = new OneSignal();
 
-        public static List<string> Calls { get; } = new List<string>();
+        public OneSignal StartInit(string appId) => this;
 
-        public OneSignal StartInit(string appId)
+        public OneSignal InFocusDisplaying(OSInFocusDisplayOption display) => this;
+
+        public void EndInit()
         {
-            Calls.Add("StartInit " + appId);
-            return this;
         }
-
-        public OneSignal InFocusDisplaying(OSInFocusDisplayOption display)
-        {
-            Calls.Add("InFocusDisplaying " + display);
-            return this;
-        }
-
-        public void EndInit() => Calls.Add("EndInit");
     }
 }

@@ -271,10 +271,6 @@ namespace BriteDex.Device
                     text = "Switch " + (toggle.IsToggled ? "on" : "off");
                     verbs["toggle"] = _ => toggle.IsToggled = !toggle.IsToggled;
                     break;
-                case CheckBox check:
-                    text = "CheckBox " + (check.IsChecked ? "on" : "off");
-                    verbs["toggle"] = _ => check.IsChecked = !check.IsChecked;
-                    break;
                 case DatePicker date:
                     text = $"DatePicker {date.Date:yyyy-MM-dd}";
                     verbs["date"] = value => date.Date = DateTime.ParseExact(value, "yyyy-MM-dd", CultureInfo.InvariantCulture);
@@ -306,8 +302,6 @@ namespace BriteDex.Device
                             Line(d, $"row {index + 1}", Verbs("tap", _ => list.NotifyRowTapped(index, cell)));
                             if (cell is ViewCell viewCell)
                                 Walk(viewCell.View, d + 1);
-                            else if (cell is TextCell textCell)
-                                Line(d + 1, $"\"{textCell.Text}\" \"{textCell.Detail}\"");
                         });
                     }
                     break;
@@ -317,25 +311,12 @@ namespace BriteDex.Device
                     verbs["swipe"] = value => carousel.Position = int.Parse(value);
                     children = slides.Count > carousel.Position ? new[] { Row(carousel, slides[carousel.Position]) } : new View[0];
                     break;
-                case ItemsView itemsView:
-                    text = "Items";
-                    children = Enumerable.Empty<Element>();
-                    foreach (var item in itemsView.ItemsSource?.Cast<object>() ?? Enumerable.Empty<object>())
-                        more.Add(d =>
-                        {
-                            Line(d, "row", Verbs("tap", _ => (itemsView as SelectableItemsView)?.SetValue(SelectableItemsView.SelectedItemProperty, item)));
-                            Walk(Row(itemsView, item), d + 1);
-                        });
-                    break;
                 case Frame frame when frame.Content == null && frame.BackgroundColor != Color.Default:
                     Swatch(depth, "Colours", " #" + frame.BackgroundColor.ToHex().Substring(3));
                     return;
                 case BoxView dot when dot.CornerRadius != default(CornerRadius):
                     Swatch(depth, "Dots ", dot.Opacity < 1 ? "○" : "●");
                     return;
-                case IndicatorView dots:
-                    text = "Dots " + string.Concat(Enumerable.Range(0, dots.Count).Select(i => i == dots.Position ? "●" : "○"));
-                    break;
             }
             // A native Android button a renderer put on screen (e.g. Facebook's login button): a tap clicks it.
             if (text == null && Control(element as VisualElement) is Android.Widget.Button native)

@@ -195,13 +195,6 @@ namespace BriteDex.Server
                 int l = i;
                 app.MapGet($"/{Langs[l]}/forgot-app-password", () => Html(T(l, "Recupero password", "Mot de passe oublié", "Password recovery"),
                     $"<form method=\"post\"><input type=\"email\" name=\"email\" placeholder=\"E-mail\"><button>{T(l, "Invia", "Envoyer", "Send")}</button></form>"));
-                app.MapPost($"/{Langs[l]}/forgot-app-password", async (HttpRequest r) =>
-                {
-                    var f = await r.ReadFormAsync();
-                    bool known = users.Any(u => u["password"] != null && Same(u["email"], (string)f["email"]));
-                    return Html(T(l, "Recupero password", "Mot de passe oublié", "Password recovery"), P(known ? T(l, "Ti abbiamo inviato un link per reimpostare la password.", "Nous vous avons envoyé un lien pour réinitialiser le mot de passe.", "We sent you a link to reset your password.")
-                        : T(l, "Nessun account con questa e-mail.", "Aucun compte avec cet e-mail.", "No account with this e-mail.")));
-                });
                 app.MapGet(new[] { "/it-IT/classificazione-veicoli-e-tariffe-app", "/fr-FR/classification-vehicules-et-tarifs-app", "/en-US/vehicles-classification-and-tolls-app" }[l], () =>
                 {
                     var s = Loc(Read("settings.json"), l, "");
@@ -289,9 +282,6 @@ namespace BriteDex.Server
                 t["degrees"] = Station((double)t["lat"], (double)t["lon"])["temp"].DeepClone();
             foreach (var e in m["temps"]["equipements"]["equipement"].AsArray())
                 e["temps"] = $"0{(int)e["temps"] / 60}:{(int)e["temps"] % 60:00}";
-            foreach (var w in s["webcams"].AsObject().Select(p => p.Value))
-                foreach (var k in new[] { "pedaggio", "portale", "area" })
-                    w[k + "Datetime"] = DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss.ff", CultureInfo.InvariantCulture);
             return s;
         }
 

@@ -25,13 +25,6 @@ namespace Xamarin.Essentials
         public static NetworkAccess NetworkAccess { get; set; } = NetworkAccess.Internet;
     }
 
-    public static class Preferences
-    {
-        static readonly Dictionary<string, string> values = new Dictionary<string, string>();
-
-        public static void Set(string key, string value) => values[key] = value;
-    }
-
     // The app imports it with `using static`; no permission is asked here.
     public static class Permissions
     {
@@ -103,7 +96,6 @@ namespace Xamarin.Essentials
         }
 
         public static DevicePlatform iOS { get; } = new DevicePlatform("iOS");
-        public static DevicePlatform Android { get; } = new DevicePlatform("Android");
 
         public override string ToString() => name;
     }

@@ -30,11 +30,9 @@ namespace Xamarin.Forms.Maps
 
         public MapSpan VisibleRegion { get; private set; }
 
-        public MapSpan LastMoveToRegion { get; private set; }
-
         public void MoveToRegion(MapSpan mapSpan)
         {
-            LastMoveToRegion = VisibleRegion = mapSpan;
+            VisibleRegion = mapSpan;
             OnPropertyChanged(nameof(VisibleRegion));
         }
     }

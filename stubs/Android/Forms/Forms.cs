@@ -22,8 +22,6 @@ namespace Xamarin.Forms
         internal static SynchronizationContext UiContext;
         internal static Thread UiThread;
 
-        public static bool IsInitialized { get; private set; }
-
         // The device's data folder, where Application.Properties are kept.
         public static string DataFolder => System.Environment.GetEnvironmentVariable("BRITEDEX_DATA") ?? "data";
 
@@ -38,7 +36,6 @@ namespace Xamarin.Forms
             DependencyService.Register<ISystemResourcesProvider, SystemResourcesProvider>();
             DependencyService.Register<IDeserializer, Deserializer>();
             Registrar.RegisterAll(new[] { typeof(ExportRendererAttribute) });
-            IsInitialized = true;
         }
 
         class AndroidDeviceInfo : DeviceInfo
@@ -82,19 +79,8 @@ namespace Xamarin.Forms
                 return sb.ToString();
             }
 
-            // Android's named text sizes, in sp.
-            public double GetNamedSize(NamedSize size, Type targetElementType, bool useOldSizes)
-            {
-                switch (size)
-                {
-                    case NamedSize.Micro: return 10;
-                    case NamedSize.Small: case NamedSize.Caption: return 12;
-                    case NamedSize.Large: return 18;
-                    case NamedSize.Body: case NamedSize.Subtitle: return 16;
-                    case NamedSize.Title: return 24;
-                    default: return 14;
-                }
-            }
+            // Android's default text size, in sp; the app names no other size.
+            public double GetNamedSize(NamedSize size, Type targetElementType, bool useOldSizes) => 14;
 
             public Color GetNamedColor(string name) => Color.Default;
             public Task<Stream> GetStreamAsync(Uri uri, CancellationToken cancellationToken) => http.GetStreamAsync(uri);
@@ -129,19 +115,8 @@ namespace Xamarin.Forms
 
         class SystemResourcesProvider : ISystemResourcesProvider
         {
-            public IResourceDictionary GetSystemResources()
-            {
-                var resources = new ResourceDictionary();
-                resources[Device.Styles.TitleStyleKey] = Style(24);
-                resources[Device.Styles.SubtitleStyleKey] = Style(16);
-                resources[Device.Styles.BodyStyleKey] = Style(14);
-                resources[Device.Styles.CaptionStyleKey] = Style(12);
-                resources[Device.Styles.ListItemTextStyleKey] = Style(16);
-                resources[Device.Styles.ListItemDetailTextStyleKey] = Style(14);
-                return resources;
-            }
-
-            static Style Style(double size) => new Style(typeof(Label)) { Setters = { new Setter { Property = Label.FontSizeProperty, Value = size } } };
+            // The app uses none of the platform's styles.
+            public IResourceDictionary GetSystemResources() => new ResourceDictionary();
         }
 
         // Application.Properties in a file of the data folder, as Forms keeps them in the app's storage.
