@@ -30,6 +30,16 @@ namespace BriteDex.Tests
             return phone.Do("screen");
         }
 
+        // A resume starts the weather and settings requests without awaiting them: reads again, after half-second
+        // waits (four seconds at most), until the result shows.
+        static string Until(Phone phone, Func<string> read, Func<string, bool> shows)
+        {
+            var result = read();
+            for (var step = 0; step < 8 && !shows(result); step++)
+                result = phone.Do("wait 0.5") + read();
+            return result;
+        }
+
         static void LogIn(int profile)
         {
             Application.Current.Properties["IsLoggedIn"] = true;
@@ -94,7 +104,7 @@ namespace BriteDex.Tests
             Globals.Settings.map.lastUpdate = "2000-01-01T00:00:00";
             phone.Do("pause");
             phone.Do("resume");
-            Assert.Contains("== LoaderPage", phone.Do("screen"));
+            Assert.Contains("== LoaderPage", Until(phone, () => phone.Do("screen"), shown => shown.Contains("== LoaderPage")));
             var screen = phone.Do("wait 4") + phone.Do("screen");
             Assert.Contains("== TrafficPage", screen);
             Assert.Contains("Last update " + DateTime.Parse(newest).ToString("dd-MM-yyyy HH:mm:ss"), screen);
@@ -210,8 +220,7 @@ namespace BriteDex.Tests
                 Application.Current.Properties["WeatherFraArea"] = js.Serialize(new Weather { degrees = -5, dateDownloaded = DateTime.UtcNow.AddHours(-hours) });
                 phone.Do("pause");
                 phone.Do("resume");
-                Reappear(phone);
-                var window = phone.Do("marker 3");
+                var window = Until(phone, () => Reappear(phone) + phone.Do("marker 3"), read => read.Contains("\"Regulation area France\"") && kept == read.Contains("\"Temperature: -5"));
                 Assert.Contains("\"Regulation area France\"", window);
                 Assert.Equal(kept, window.Contains("\"Temperature: -5"));
                 Assert.Equal(kept, window.Contains("InfoWindowImageTemperature meteo_red"));
