@@ -1,4 +1,5 @@
 using System.Globalization;
+using System.Runtime.CompilerServices;
 using BriteDex.Classes;
 using BriteDex.Models;
 using Xunit;
@@ -15,6 +16,9 @@ namespace BriteDex.Tests
             Url = BriteDex.Server.Program.Start("http://127.0.0.1:0").Urls.First();
             foreach (var name in new[] { "BRITEDEX_URLDOMAIN", "BRITEDEX_WEATHER_URL", "BRITEDEX_GRAPH_URL" })
                 Environment.SetEnvironmentVariable(name, Url);
+            // ApiCalls fixes its page URLs by the culture it first meets; the phones here are English, whichever class runs first.
+            CultureInfo.CurrentCulture = new CultureInfo("en-US");
+            RuntimeHelpers.RunClassConstructor(typeof(ApiCalls).TypeHandle);
         }
 
         public static void Use(string culture)
