@@ -105,6 +105,10 @@ namespace BriteDex.Tests
             Assert.Contains("== RegistrationPage", output);
             Assert.DoesNotContain("unhandled", output);
             Assert.Contains("[7] Label \"Motorbike\"", output);
+            // Saving with no vehicle chosen says so and stops the loader.
+            var saved = Screen(phone, "tap 10");
+            Assert.Contains("Please fill in every field.", saved);
+            Assert.DoesNotContain("ActivityIndicator running", saved);
         }
 
         [Fact]
@@ -176,6 +180,11 @@ namespace BriteDex.Tests
         {
             var (phone, id) = StartAsNewGoogleUser();
             var back = DateTime.Today.AddDays(2);
+            // With no user stored, the reservation page closes itself.
+            var stored = Xamarin.Forms.Application.Current.Properties["User"];
+            Xamarin.Forms.Application.Current.Properties["User"] = "";
+            Assert.Contains("== TrafficPage", Screen(phone, "tap 5"));
+            Xamarin.Forms.Application.Current.Properties["User"] = stored;
             phone.Do("tap 5");
             // A later outbound date moves the return date with it.
             var form = Screen(phone, "tap 4", $"date 11 {back.AddDays(3):yyyy-MM-dd}", $"date 10 {back:yyyy-MM-dd}", "tap 6", "tap 2");
@@ -202,7 +211,10 @@ namespace BriteDex.Tests
             var day = DateTime.Today.AddDays(1).ToString("d-MM-yyyy");
             var journey = ApiCalls.PlanJourney(new Journey { userId = user.UserId, andata = day, ritorno = "", direzione = "ITA_FRA", idClasse = 2, idVehicle = 2, idProfilo = 1 }, user, "en-US").Result;
             Assert.True(ApiCalls.InsertJourney(journey, user, "en-US").Result.status);
-            var list = Screen(phone, "tap 1", "tap 5");
+            phone.Do("tap 1");
+            // Offline, the saved trips page says so and stops its loader.
+            Assert.DoesNotContain("ActivityIndicator running", Screen(phone, "offline", "tap 5", "ok"));
+            var list = Screen(phone, "online", "back", "tap 5");
             Assert.Contains("== SavedTripsPage", list);
             Assert.Contains("img/auto.png", list);
             var detail = Screen(phone, "tap 2");

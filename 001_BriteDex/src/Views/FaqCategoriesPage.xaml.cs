@@ -34,12 +34,11 @@ namespace BriteDex.Views
             {
                 foreach (var c in Globals.Faqs.categories)
                 {
-                    // '0' + i.ToString() is char plus string, so a zero is always prefixed: 9
-                    // gives "09", but 10 gives "010".
+                    // Two digits: 9 gives "09" and 10 gives "10".
                     categories.Add(new FaqCategory
                     {
                         Id = c.id,
-                        Number = '0' + i.ToString(),
+                        Number = i.ToString("00"),
                         Title = c.title
                     });
                     i++;

@@ -19,9 +19,9 @@ namespace BriteDex.Views
             {
                 if (cat.id <= 0)
                 {
-                    // Pops before the page is shown; the pop is not awaited, and nothing is bound
-                    // when the constructor exits early.
-                    Navigation.PopAsync();
+                    // Pops once the page is shown; nothing is bound when the constructor exits
+                    // early.
+                    Device.BeginInvokeOnMainThread(() => Navigation.PopAsync());
                     return;
                 }
                 if (Globals.Faqs.items != null && Globals.Faqs.items.Count > 0)
@@ -37,9 +37,9 @@ namespace BriteDex.Views
                         int count = 1;
                         foreach (Item i in dictItem)
                         {
-                            // Number is "0" plus the 1-based position, so 1 gives "01" and 12
-                            // gives "012"; it counts matches in Globals.Faqs order, not ids.
-                            questionsList.Add(new FaqQuestions() { Id = i.id, Number = "0" + count.ToString(), Question = i.title });
+                            // Number is the 1-based position in two digits, so 1 gives "01" and 12
+                            // gives "12"; it counts matches in Globals.Faqs order, not ids.
+                            questionsList.Add(new FaqQuestions() { Id = i.id, Number = count.ToString("00"), Question = i.title });
                             count++;
                         }
                         FaqList.ItemsSource = questionsList;
@@ -47,11 +47,11 @@ namespace BriteDex.Views
                 }
                 else
                 {
-                    Navigation.PopAsync();
+                    Device.BeginInvokeOnMainThread(() => Navigation.PopAsync());
                     return;
                 }
             }
-            else Navigation.PopAsync();
+            else Device.BeginInvokeOnMainThread(() => Navigation.PopAsync());
         }
 
         async void FaqList_ItemTapped(object sender, ItemTappedEventArgs e)

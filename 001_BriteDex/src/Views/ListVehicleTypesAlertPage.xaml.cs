@@ -42,7 +42,7 @@ namespace BriteDex.Views
         void passItemToPop(string evt, string item)
         {
             MessagingCenter.Send<App, String>(Application.Current as App, evt, item);
-            MessagingCenter.Unsubscribe<App, String>(this, evt);
+            MessagingCenter.Unsubscribe<App, String>(Application.Current, myTypesVehEvt);
             // The pop uses the normal navigation stack, while the logo tap uses the modal stack.
             Navigation.PopAsync();
         }

@@ -63,11 +63,11 @@ namespace BriteDex.Views
                 u = js.Deserialize<User>((string)Application.Current.Properties["User"]);
             }
 
-            // With no stored user the modal is closed and the rest of the setup, including both
-            // subscriptions, is skipped.
+            // With no stored user the page is closed once shown, and the rest of the setup,
+            // including both subscriptions, is skipped.
             if (u == null)
             {
-                Navigation.PopModalAsync();
+                Device.BeginInvokeOnMainThread(() => Navigation.PopAsync());
                 return;
             }
 

@@ -131,7 +131,7 @@ namespace BriteDex.Views
             activityLoader.IsVisible = true;
             lblMessage.IsVisible = false;
 
-            // Nothing below runs unless both a travel profile and a vehicle have a positive id.
+            // Without a travel profile and a vehicle of positive id, the form counts as incomplete.
             if (profileId > 0 && vehicleId > 0)
             {
                 // A field holding only spaces still passes this check, because IsNullOrEmpty does
@@ -233,6 +233,13 @@ namespace BriteDex.Views
                     lblMessage.Text = RegistrazioneCompilareCampiLabel != null ? RegistrazioneCompilareCampiLabel.Value : "Compilare tutti i campi.";
                     lblMessage.IsVisible = true;
                 }
+            }
+            else
+            {
+                btnSalva.IsEnabled = true;
+                activityLoader.IsVisible = false;
+                lblMessage.Text = RegistrazioneCompilareCampiLabel != null ? RegistrazioneCompilareCampiLabel.Value : "Compilare tutti i campi.";
+                lblMessage.IsVisible = true;
             }
         }
 

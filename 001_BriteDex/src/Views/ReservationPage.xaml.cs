@@ -92,10 +92,10 @@ namespace BriteDex.Views
                 u = js.Deserialize<User>((string)Xamarin.Forms.Application.Current.Properties["User"]);
             }   
 
-            // Without a user the page closes itself and skips the rest of its setup.
+            // Without a user the page closes itself, once shown, and skips the rest of its setup.
             if (u == null)
             {
-                Navigation.PopModalAsync();
+                Device.BeginInvokeOnMainThread(() => Navigation.PopModalAsync());
                 return;
             }
 

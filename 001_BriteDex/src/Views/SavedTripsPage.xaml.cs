@@ -42,11 +42,11 @@ namespace BriteDex.Views
 			{
 				u = js.Deserialize<User>((string)Application.Current.Properties["User"]);
 			}
-			// With no stored user there is nothing to fetch for, so the page backs out straight
-			// away.
+			// With no stored user there is nothing to fetch for, so the page backs out as soon as
+			// it is shown.
 			if (u == null)
 			{
-				Navigation.PopAsync();
+				Device.BeginInvokeOnMainThread(() => Navigation.PopAsync());
 			}
 		}
 
@@ -77,6 +77,8 @@ namespace BriteDex.Views
 			{
 				await DisplayAlert(AttenzioneLabel != null ? AttenzioneLabel.Value : "Attenzione", NoConnessioneLabel != null ? NoConnessioneLabel.Value : "Il dispositivo non è connesso ad internet. La richiesta non può essere inoltrata.", "Ok");
 			}
+			// Offline or without a list LoadData does not run, so the loader is hidden here too.
+			activityLoader.IsVisible = false;
 		}
 
 		void LoadData(List<Journey> journeys, bool clear)

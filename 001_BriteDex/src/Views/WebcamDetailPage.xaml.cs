@@ -59,6 +59,13 @@ namespace BriteDex.Views
 			await Navigation.PopModalAsync();
 		}
 
+		// The device back button closes the page as the close button does.
+		protected override bool OnBackButtonPressed()
+		{
+			CloseButton_Clicked(this, EventArgs.Empty);
+			return true;
+		}
+
 		private void video_PlayCompletion(object sender, EventArgs e)
 		{
 			// Restarts playback when the stream ends, so the page keeps showing the webcam until
