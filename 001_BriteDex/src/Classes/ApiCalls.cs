@@ -378,10 +378,10 @@ namespace BriteDex.Classes
                                         if(data["popup"] != null)
                                         {
                                             JsonValue popup = data["popup"];
-                                            Models.Popup pp = new Models.Popup();
-                                            pp.title = popup["title"];
-                                            pp.slug = popup["slug"];
-                                            s.popup = pp;
+                                            Models.Popup popupModel = new Models.Popup();
+                                            popupModel.title = popup["title"];
+                                            popupModel.slug = popup["slug"];
+                                            s.popup = popupModel;
                                         }
                                                                               
                                     }
@@ -1217,7 +1217,7 @@ namespace BriteDex.Classes
                                 {
                                     // Journey fields are copied as the server sends them, with no
                                     // price or slot parsing. JourneyDetailAsync does that part.
-                                    List<Journey> jj = new List<Journey>();
+                                    List<Journey> journeyItems = new List<Journey>();
                                     if (res["journeys"] != null && res["journeys"].Count > 0)
                                     {
                                         foreach(JsonValue app in res["journeys"])
@@ -1231,12 +1231,12 @@ namespace BriteDex.Classes
                                             j.idClasse = app["idClasse"];
                                             j.idVehicle = app["idVehicle"];
                                             j.idProfilo = app["idProfilo"];
-                                            jj.Add(j);
+                                            journeyItems.Add(j);
                                         }
                                     }
                                     // A response node with no journeys still gives an empty list,
                                     // never a null list.
-                                    journeys.journeys = jj;
+                                    journeys.journeys = journeyItems;
                                 }
                             }
                         }

@@ -65,13 +65,12 @@ namespace BriteDex.Classes
         {
             // Images are cached for seven days; an invalid or relative URL throws from the Uri
             // constructor.
-            var ret = new UriImageSource
+            return new UriImageSource
             {
                 Uri = new Uri(urlImage),
                 CachingEnabled = true,
                 CacheValidity = new TimeSpan(7, 0, 0, 0)
             };
-            return ret;
         }
 
         #region "Weather"
