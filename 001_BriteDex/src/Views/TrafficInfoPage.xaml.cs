@@ -308,7 +308,7 @@ namespace BriteDex.Views
                         #region CREO SL DAY
                         StackLayout slDayLabel = new StackLayout() { Orientation = StackOrientation.Horizontal, Margin = 0, Spacing = 0 };
                         grdDay.Children.Add(slDayLabel, 0, 0);
-                        string hourText = "";
+                        string dayText = "";
                         string dayStr = "LUN";
                         string dayNr = "1";
                         try
@@ -332,10 +332,10 @@ namespace BriteDex.Views
                             }
                         }
                         catch { }
-                        hourText = dayStr.ToUpper() + " " + dayNr;
+                        dayText = dayStr.ToUpper() + " " + dayNr;
                         CustomLabelFontSize lblDay = new CustomLabelFontSize()
                         {
-                            Text = hourText,
+                            Text = dayText,
                             HorizontalOptions = LayoutOptions.FillAndExpand,
                             VerticalTextAlignment = TextAlignment.Center,
                             HorizontalTextAlignment = TextAlignment.Center,
@@ -508,7 +508,7 @@ namespace BriteDex.Views
         /// </summary>
         async void Btn0006Toggled(object sender, ToggledEventArgs e)
         {
-            if (e.Value == true)
+            if (e.Value)
             {
                 // Setting the other switches off fires their Toggled handlers with a false value,
                 // which they ignore, so only this block's labels and data load.
@@ -517,64 +517,64 @@ namespace BriteDex.Views
                 Btn1924.IsToggled = false;
                 // The six labels are one-hour slots inside the block, e.g. this block covers hours
                 // 0 to 6 as 00 - 01 through 05 - 06.
-                lbl1.Text = "00 - 01";
-                lbl2.Text = "01 - 02";
-                lbl3.Text = "02 - 03";
-                lbl4.Text = "03 - 04";
-                lbl5.Text = "04 - 05";
-                lbl6.Text = "05 - 06";
+                lbHour1.Text = "00 - 01";
+                lbHour2.Text = "01 - 02";
+                lbHour3.Text = "02 - 03";
+                lbHour4.Text = "03 - 04";
+                lbHour5.Text = "04 - 05";
+                lbHour6.Text = "05 - 06";
                 LoadData(RangeHours.ZeroSix);
             }
         }
 
         async void Btn0712Toggled(object sender, ToggledEventArgs e)
         {
-            if (e.Value == true)
+            if (e.Value)
             {
                 Btn0006.IsToggled = false;
                 Btn1318.IsToggled = false;
                 Btn1924.IsToggled = false;
                 // The labels run from 06 to 12 here, one hour per label.
-                lbl1.Text = "06 - 07";
-                lbl2.Text = "07 - 08";
-                lbl3.Text = "08 - 09";
-                lbl4.Text = "09 - 10";
-                lbl5.Text = "10 - 11";
-                lbl6.Text = "11 - 12";
+                lbHour1.Text = "06 - 07";
+                lbHour2.Text = "07 - 08";
+                lbHour3.Text = "08 - 09";
+                lbHour4.Text = "09 - 10";
+                lbHour5.Text = "10 - 11";
+                lbHour6.Text = "11 - 12";
                 LoadData(RangeHours.SevenTwelve);
             }
         }
 
         async void Btn1318Toggled(object sender, ToggledEventArgs e)
         {
-            if (e.Value == true)
+            if (e.Value)
             {
                 Btn0006.IsToggled = false;
                 Btn0712.IsToggled = false;
                 Btn1924.IsToggled = false;
-                lbl1.Text = "12 - 13";
-                lbl2.Text = "13 - 14";
-                lbl3.Text = "14 - 15";
-                lbl4.Text = "15 - 16";
-                lbl5.Text = "16 - 17";
-                lbl6.Text = "17 - 18";
+                lbHour1.Text = "12 - 13";
+                lbHour2.Text = "13 - 14";
+                lbHour3.Text = "14 - 15";
+                lbHour4.Text = "15 - 16";
+                lbHour5.Text = "16 - 17";
+                lbHour6.Text = "17 - 18";
                 LoadData(RangeHours.ThirtheenEighteen);
             }
         }
 
         async void Btn1924Toggled(object sender, ToggledEventArgs e)
         {
-            if (e.Value == true)
+            if (e.Value)
             {
                 Btn0006.IsToggled = false;
                 Btn0712.IsToggled = false;
                 Btn1318.IsToggled = false;
-                lbl1.Text = "18 - 19";
-                lbl2.Text = "19 - 20";
-                lbl3.Text = "20 - 21";
-                lbl4.Text = "21 - 22";
-                lbl5.Text = "22 - 23";
-                lbl6.Text = "23 - 24";
+                lbHour1.Text = "18 - 19";
+                lbHour2.Text = "19 - 20";
+                lbHour3.Text = "20 - 21";
+                lbHour4.Text = "21 - 22";
+                lbHour5.Text = "22 - 23";
+                lbHour6.Text = "23 - 24";
                 LoadData(RangeHours.NineteenTwentyfour);
             }
         }

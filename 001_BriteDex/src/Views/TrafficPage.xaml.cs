@@ -24,14 +24,14 @@ namespace BriteDex.Views
     public partial class TrafficPage : ContentPage
     {
         /// <summary>
-        /// Built by checkUser(); this part of the page does not read it.
+        /// Set by checkUser() from the stored "User" property.
         /// </summary>
         private User u;
 
         JavaScriptSerializer js = new JavaScriptSerializer();
 
         /// <summary>
-        /// Declared here, but nothing in this part reads or assigns these weather models.
+        /// Filled in addPins from the cached "WeatherItaArea" and "WeatherFraArea" properties.
         /// </summary>
         Models.Weather wItaArea, wFraArea;
 
@@ -55,12 +55,12 @@ namespace BriteDex.Views
 
         private bool newsScrollViewIsLeft = true;
         /// <summary>
-        /// Used as milliseconds despite the name: 4000 plus the 1000 added when the timer is
+        /// In milliseconds: 4000 plus the 1000 added when the timer is
         /// created gives a 5000 ms tick.
         /// </summary>
-        private uint newsAutoScrollSeconds = 4000;
+        private uint newsAutoScrollMilliseconds = 4000;
         private bool alertScrollViewIsLeft = true;
-        private uint alertAutoScrollSeconds = 4000;
+        private uint alertAutoScrollMilliseconds = 4000;
         private int newsIndex;
 
         private List<CustomPin> customPins = new List<CustomPin>();
@@ -451,7 +451,7 @@ namespace BriteDex.Views
 
                     // A 5000 ms interval for the default 4000. AutoReset is left true, so it keeps
                     // firing until LoadData disposes it.
-                    System.Timers.Timer aTimer = new System.Timers.Timer(alertAutoScrollSeconds + 1000);
+                    System.Timers.Timer aTimer = new System.Timers.Timer(alertAutoScrollMilliseconds + 1000);
                     aTimer.Elapsed += scrollAlert; //Call scrollAlert() Method when time is finished
                     aTimer.Enabled = true;
                     _timerAutoScrollAlert = aTimer;
@@ -499,7 +499,7 @@ namespace BriteDex.Views
                     if (Globals.Settings.map.evt.evenementTrafic.evenement.Count > 1)
                     {
                         //Auto scroll
-                        System.Timers.Timer aTimer = new System.Timers.Timer(newsAutoScrollSeconds + 1000);
+                        System.Timers.Timer aTimer = new System.Timers.Timer(newsAutoScrollMilliseconds + 1000);
                         aTimer.Elapsed += scrollNews; //Call scrollNews() Method when time is finished
                         aTimer.Enabled = true;
                         _timerNews = aTimer;
@@ -526,7 +526,7 @@ namespace BriteDex.Views
             }
         }
 
-        #region Method + Listner
+        #region Method + Listener
 
         /// <summary>
         /// Builds all map pins from Globals.Settings and the cached weather. Closed tunnel sides
@@ -700,8 +700,8 @@ namespace BriteDex.Views
                     }
                     else
                     {
-                        // Records that the Italian side is closed for use elsewhere on the page.
-                        // This is set only in the closed branch here.
+                        // Records that the Italian side is closed; nothing on the page reads it.
+                        // It is set only in this closed branch.
                         itaClosed = true;
                         CustomPin pinDirezioneItaliaClosed = new CustomPin
                         {
@@ -901,12 +901,12 @@ namespace BriteDex.Views
                 Animation animation = new Animation(x => newsScrollView.ScrollToAsync(x, 0, false),
                 newsScrollView.ScrollX, nextPoint.X);
 
-                // Commit steps every 16 ms and uses newsAutoScrollSeconds as its length in
+                // Commit steps every 16 ms and uses newsAutoScrollMilliseconds as its length in
                 // milliseconds. The name "ScrollNews" means a new commit replaces any running one
                 // with that name on this page.
                 animation.Commit(this,
                       "ScrollNews",
-                      16, newsAutoScrollSeconds,
+                      16, newsAutoScrollMilliseconds,
                       Easing.Linear, (v, c) =>
                       {
                           // The news item advances only after a scroll back to the start, so each
@@ -986,7 +986,7 @@ namespace BriteDex.Views
 
                 animation.Commit(this,
                       "ScrollAlert",
-                      16, alertAutoScrollSeconds,
+                      16, alertAutoScrollMilliseconds,
                       Easing.Linear, (v, c) =>
                       { });
             }
@@ -1414,7 +1414,7 @@ namespace BriteDex.Views
             {
                 bool updated = await Utils.UpdateSettings();
                 // False is shown to the user as "already up to date".
-                if (updated == true)
+                if (updated)
                 {
                     await this.DisplayAlert("", AppAggiornataLabel != null ? AppAggiornataLabel.Value : "Aggiornamento riuscito.", "Ok");
                 }
@@ -1515,7 +1515,7 @@ namespace BriteDex.Views
                     Margin = new Thickness(-25, 5, 0, 5)
                 }
             };
-            NavigationPage.SetTitleView(this, (View)titleView);
+            NavigationPage.SetTitleView(this, titleView);
 
             // Profile toolbar item
             var profileItem = new ToolbarItem { Text = "Profile" };
