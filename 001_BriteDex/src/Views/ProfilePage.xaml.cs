@@ -232,10 +232,10 @@ namespace BriteDex.Views
             if (m != null && m.status && m.dati != null)
             {
                 //Salvo utente con modifiche
-                string js = new JavaScriptSerializer().Serialize(m.dati);
+                string userJson = new JavaScriptSerializer().Serialize(m.dati);
                 // This overwrites the cached user with the server's copy, not with the locally
                 // edited object.
-                Application.Current.Properties["User"] = js;
+                Application.Current.Properties["User"] = userJson;
                 await Application.Current.SavePropertiesAsync();
                 await DisplayAlert(null, ProfiloAggiornatoLabel != null ? ProfiloAggiornatoLabel.Value : "Profilo utente aggiornato.", "Ok");
                 return true;

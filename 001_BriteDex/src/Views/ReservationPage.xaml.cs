@@ -156,16 +156,16 @@ namespace BriteDex.Views
                 {
                     // Without a matching profile the first one in the list is used, the only one
                     // the flag lets through.
-                    var index = true;
+                    var isFirst = true;
                     foreach (var prf in Globals.Settings.profiles)
                     {
-                        if (index)
+                        if (isFirst)
                         {
                             ButtonMotiveA.Text = ButtonMotiveAR.Text = prf.title;
                             profileId = prf.id;
 
                         }
-                        index = false;
+                        isFirst = false;
                     }
                 }
             }
@@ -194,10 +194,10 @@ namespace BriteDex.Views
                 }
                 else
                 {
-                    var index = true;
+                    var isFirst = true;
                     foreach (var vec in Globals.Settings.vehicles)
                     {
-                        if (index)
+                        if (isFirst)
                         {
                             if (!string.IsNullOrEmpty(vec.icon))
                                 ButtonMezzoA.Source = ButtonMezzoAR.Source = Utils.CacheImage(vec.icon);
@@ -206,7 +206,7 @@ namespace BriteDex.Views
                             vehicleClassId = vec.classeVeicoloId;
 
                         }
-                        index = false;
+                        isFirst = false;
                     }
                 }
             }

@@ -40,7 +40,7 @@ namespace BriteDex.Views
                 // layout stays empty.
                 foreach (var item in Globals.Settings.profiles)
                 {
-                    CustomButton url = new CustomButton { FontSize = 18,
+                    CustomButton profileButton = new CustomButton { FontSize = 18,
                         BackgroundColor = Color.Transparent,
                         FontFamily = (OnPlatform<string>)Application.Current.Resources["HKBold"],
                         TextColor = Color.White,
@@ -48,8 +48,8 @@ namespace BriteDex.Views
                         id = item.id,
                         HorizontalOptions = LayoutOptions.FillAndExpand
                     };
-                    url.Clicked += MotiveClicked;
-                    motivePopUp.Children.Add(url);
+                    profileButton.Clicked += MotiveClicked;
+                    motivePopUp.Children.Add(profileButton);
                 }
             }
 

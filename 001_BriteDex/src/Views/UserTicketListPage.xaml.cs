@@ -77,7 +77,7 @@ namespace BriteDex.Views
             base.OnAppearing();
 
             //first time, load cell
-            if (isFirstTime == true)
+            if (isFirstTime)
             {
                 if (Globals.Tickets != null && Globals.Tickets.Count > 0)
                     LoadData(Globals.Tickets, false);
@@ -180,13 +180,13 @@ namespace BriteDex.Views
 
                         if (addCheckTicket)
                         {
-                            var obj = new CheckTicket
+                            var ticketRequest = new CheckTicket
                             {
                                 Ticket = abbNumber
                             };
 
                             // The current culture name, such as "it-IT", is sent with the request.
-                            var t = await ApiCalls.TicketAsync(obj, System.Globalization.CultureInfo.CurrentCulture.Name);
+                            var t = await ApiCalls.TicketAsync(ticketRequest, System.Globalization.CultureInfo.CurrentCulture.Name);
 
                             //if exist, add to list
                             if (t != null)
@@ -256,7 +256,7 @@ namespace BriteDex.Views
                                 "Ok",
                                 AnnullaLabel != null ? AnnullaLabel.Value : "Annulla");
 
-            if (res == true)
+            if (res)
             {
                 // Cells hold the pass number as text, so it is parsed back into a long to find the
                 // matching Ticket.
