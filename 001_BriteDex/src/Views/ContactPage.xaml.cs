@@ -275,7 +275,7 @@ namespace BriteDex.Views
 
                             // On success the button stays hidden, so the same form can't be sent
                             // twice. On failure it's re-enabled for a retry.
-                            if (message.status == true)
+                            if (message.status)
                             {
                                 lblMessage.TextColor = Color.Green;
                                 btnInvia.IsVisible = false;

@@ -44,7 +44,7 @@ namespace BriteDex.Views
 
                     Title.Text = cat.title;
                     List<Models.Item> items = new List<Models.Item>();
-                    items = Globals.News.items.Where(f => f.categoryId == cat.id).ToList<Models.Item>();
+                    items = Globals.News.items.Where(f => f.categoryId == cat.id).ToList();
                     if (items != null && items.Count > 0)
                     {
                         foreach (var n in items)

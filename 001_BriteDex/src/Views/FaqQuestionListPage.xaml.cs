@@ -28,14 +28,14 @@ namespace BriteDex.Views
                 {
                     Title.Text = cat.title;
 
-                    List<Item> dictItem = new List<Item>();
-                    dictItem = Globals.Faqs.items.Where(f => f.categoryId == cat.id).ToList();
+                    List<Item> categoryItems = new List<Item>();
+                    categoryItems = Globals.Faqs.items.Where(f => f.categoryId == cat.id).ToList();
                     // With no questions in the category, the list stays without an ItemsSource and
                     // the page stays open.
-                    if (dictItem != null && dictItem.Count > 0)
+                    if (categoryItems != null && categoryItems.Count > 0)
                     {
                         int count = 1;
-                        foreach (Item i in dictItem)
+                        foreach (Item i in categoryItems)
                         {
                             // Number is the 1-based position in two digits, so 1 gives "01" and 12
                             // gives "12"; it counts matches in Globals.Faqs order, not ids.
@@ -56,12 +56,12 @@ namespace BriteDex.Views
 
         async void FaqList_ItemTapped(object sender, ItemTappedEventArgs e)
         {
-            FaqQuestions selectedFaqCat = (FaqQuestions)e.Item;
+            FaqQuestions selectedQuestion = (FaqQuestions)e.Item;
             // First throws if no item has this id, so the null check below never catches a miss.
-            Item item = Globals.Faqs.items.First(i => i.id == selectedFaqCat.Id);
+            Item item = Globals.Faqs.items.First(i => i.id == selectedQuestion.Id);
             if (item != null)
             {
-                await Navigation.PushAsync(new FaqDetailPage(item, selectedFaqCat.Number));
+                await Navigation.PushAsync(new FaqDetailPage(item, selectedQuestion.Number));
             }
         }
 

@@ -62,7 +62,7 @@ namespace BriteDex.Views
 
             // The close is told however the page is left (logo, back key), so the map's info pin
             // opens it again.
-            if (_SendEvents == true)
+            if (_SendEvents)
             {
                 MessagingCenter.Send<App, string>(Xamarin.Forms.Application.Current as App, "CloseGenericAlertDetailPage", "");
                 // Subscribers are removed only after the close message is sent, so current

@@ -84,8 +84,8 @@ namespace BriteDex.Views
                     okSettingsDownloaded = true;
                     Globals.Settings = setting;
 
-                    var ss = js.Serialize(setting);
-                    Application.Current.Properties["Settings"] = ss;
+                    var settingsJson = js.Serialize(setting);
+                    Application.Current.Properties["Settings"] = settingsJson;
                     await Application.Current.SavePropertiesAsync();
                 }
             }
@@ -95,10 +95,10 @@ namespace BriteDex.Views
                 // Cache (non-volatile) data
                 if (Application.Current.Properties.ContainsKey("Settings"))
                 {
-                    var strEvents = (string)Application.Current.Properties["Settings"];
-                    if (!string.IsNullOrEmpty(strEvents))
+                    var strSettings = (string)Application.Current.Properties["Settings"];
+                    if (!string.IsNullOrEmpty(strSettings))
                     {
-                        setting = js.Deserialize<Setting>(strEvents);
+                        setting = js.Deserialize<Setting>(strSettings);
                         Globals.Settings = setting;
 
                         if (Globals.Settings.labels != null && Globals.Settings.labels.Count > 0)
@@ -143,8 +143,8 @@ namespace BriteDex.Views
                     okNewsDownloaded = true;
                     Globals.News = news;
 
-                    var ss = js.Serialize(news);
-                    Application.Current.Properties["News"] = ss;
+                    var newsJson = js.Serialize(news);
+                    Application.Current.Properties["News"] = newsJson;
                     await Application.Current.SavePropertiesAsync();
                 }
             }

@@ -101,7 +101,7 @@ namespace BriteDex.Views
             lbContact.Opacity = 1;
             lbAbbonamento.Opacity = 1;
             lbPrevisioni.Opacity = 1;
-            await RootPage.NavigateFromMenu(0);
+            await RootPage.NavigateFromMenu((int)Models.MenuItemType.Traffic);
           });
         }
 
@@ -121,7 +121,7 @@ namespace BriteDex.Views
           // Page indices follow this code, not the visual order. Traffico 0, Territorio 1,
           // Sicurezza 2, Tariffe 3, Faq 4, Contatti 5, Previsioni 6, Abbonamento 7. Keep these in
           // step with NavigateFromMenu when adding or moving entries.
-          await RootPage.NavigateFromMenu(0);
+          await RootPage.NavigateFromMenu((int)Models.MenuItemType.Traffic);
         }
 
         async void TapTerritorio_Tapped(object sender, EventArgs e)
@@ -134,7 +134,7 @@ namespace BriteDex.Views
           lbContact.Opacity = 1;
           lbAbbonamento.Opacity = 1;
           lbPrevisioni.Opacity = 1;
-          await RootPage.NavigateFromMenu(1);
+          await RootPage.NavigateFromMenu((int)Models.MenuItemType.Territory);
         }
 
         async void TapSicurezza_Tapped(object sender, EventArgs e)
@@ -147,7 +147,7 @@ namespace BriteDex.Views
           lbContact.Opacity = 1;
           lbAbbonamento.Opacity = 1;
           lbPrevisioni.Opacity = 1;
-          await RootPage.NavigateFromMenu(2);
+          await RootPage.NavigateFromMenu((int)Models.MenuItemType.Security);
         }
 
         async void TapTariffe_Tapped(object sender, EventArgs e)
@@ -160,7 +160,7 @@ namespace BriteDex.Views
           lbContact.Opacity = 1;
           lbAbbonamento.Opacity = 1;
           lbPrevisioni.Opacity = 1;
-          await RootPage.NavigateFromMenu(3);
+          await RootPage.NavigateFromMenu((int)Models.MenuItemType.Tariffes);
         }
 
         async void TapFaq_Tapped(object sender, EventArgs e)
@@ -173,7 +173,7 @@ namespace BriteDex.Views
           lbContact.Opacity = 1;
           lbAbbonamento.Opacity = 1;
           lbPrevisioni.Opacity = 1;
-          await RootPage.NavigateFromMenu(4);
+          await RootPage.NavigateFromMenu((int)Models.MenuItemType.Faqs);
         }
 
         async void TapContact_Tapped(object sender, EventArgs e)
@@ -186,7 +186,7 @@ namespace BriteDex.Views
           lbContact.Opacity = opacityActive;
           lbAbbonamento.Opacity = 1;
           lbPrevisioni.Opacity = 1;
-          await RootPage.NavigateFromMenu(5);
+          await RootPage.NavigateFromMenu((int)Models.MenuItemType.Contacts);
         }
 
         async void TapPrevisioni_Tapped(object sender, EventArgs e)
@@ -200,7 +200,7 @@ namespace BriteDex.Views
           lbAbbonamento.Opacity = 1;
           lbPrevisioni.Opacity = opacityActive;
           // Previsioni is second on screen but uses index 6.
-          await RootPage.NavigateFromMenu(6);
+          await RootPage.NavigateFromMenu((int)Models.MenuItemType.Forecasts);
         }
 
         async void TapAbbonamento_Tapped(object sender, EventArgs e)
@@ -214,7 +214,7 @@ namespace BriteDex.Views
           lbAbbonamento.Opacity = opacityActive;
           lbPrevisioni.Opacity = 1;
           // Abbonamento is third on screen but uses index 7.
-          await RootPage.NavigateFromMenu(7);
+          await RootPage.NavigateFromMenu((int)Models.MenuItemType.Subscription);
         }
     }
 }

@@ -107,13 +107,13 @@ namespace BriteDex.Views
                 double ratio = DeviceDisplay.MainDisplayInfo.Density;
                 double height = DeviceDisplay.MainDisplayInfo.Height;
                 double width = DeviceDisplay.MainDisplayInfo.Width;
-                double Screenwidth = (double)((width / ratio));
-                double Screenheight = (double)(height / ratio);
+                double Screenwidth = width / ratio;
+                double Screenheight = height / ratio;
 
                 int widthScreen = (int)Screenwidth;
                 // This is a 16:9 height taken from the width, using integer arithmetic. For
                 // example, a width of 360 gives 3240 / 16 = 202 after truncation.
-                int heightScreen = (int)((widthScreen * 9) / 16);
+                int heightScreen = (widthScreen * 9) / 16;
 
                 // The first-frame image path from the label is appended to the API domain to form
                 // the image URL.

@@ -8,7 +8,7 @@ using Xamarin.Forms.Xaml;
 namespace BriteDex.Views
 {
 	[XamlCompilation(XamlCompilationOptions.Compile)]
-	public partial class WebcamDetailPage : global::Xamarin.Forms.ContentPage
+	public partial class WebcamDetailPage : ContentPage
 	{
 		
 		private string _sourceVideo = "";

@@ -134,17 +134,17 @@ namespace BriteDex.Views
 		/// Each handler opens the video of the side current at tap time, since setView overwrites
 		/// these fields.
 		/// </summary>
-		private async void Load1(System.Object sender, EventArgs e)
+		private async void Thumb1_Clicked(System.Object sender, EventArgs e)
 		{
 			await Navigation.PushModalAsync(new WebcamDetailPage(source1Video));
 		}
 
-		private async void Load2(System.Object sender, EventArgs e)
+		private async void Thumb2_Clicked(System.Object sender, EventArgs e)
 		{
 			await Navigation.PushModalAsync(new WebcamDetailPage(source2Video));
 		}
 
-		private async void Load3(System.Object sender, EventArgs e)
+		private async void Thumb3_Clicked(System.Object sender, EventArgs e)
 		{
 			await Navigation.PushModalAsync(new WebcamDetailPage(source3Video));
 		}
