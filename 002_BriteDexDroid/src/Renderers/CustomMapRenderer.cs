@@ -77,13 +77,13 @@ namespace BriteDex.Droid.Renderers
         {
             MarkerOptions markerOptions = base.CreateMarker(pin);
 
-            if (pin is CustomPin temp)
+            if (pin is CustomPin customPin)
             {
-                markerOptions.SetTitle(temp.Label);
-                markerOptions.SetSnippet(temp.Address);
+                markerOptions.SetTitle(customPin.Label);
+                markerOptions.SetSnippet(customPin.Address);
 
                 // An unknown PinImage leaves the default icon set by the base renderer.
-                switch (temp.PinImage)
+                switch (customPin.PinImage)
                 {
                     case "pin_alert.png":
                         markerOptions.SetIcon(BitmapDescriptorFactory.FromResource(Resource.Drawable.pin_alert));
@@ -115,7 +115,7 @@ namespace BriteDex.Droid.Renderers
                 // A pin that should open its popup right away is added to the map here, because a
                 // popup can only be shown on a marker that has been added. The base renderer also
                 // adds the returned options, so such a pin gets a second marker.
-                if (temp.FlashShow)
+                if (customPin.FlashShow)
                 {
                     this.NativeMap.AddMarker(markerOptions).ShowInfoWindow();
                 }
